@@ -1,0 +1,57 @@
+using UnityEngine;
+using System.Text.RegularExpressions;
+
+public class UIHeroBar : MonoBehaviour
+{
+	public UnityEngine.UI.Image HpBar;
+	public UnityEngine.UI.Image HpBarActive;
+    public GameObject CastBarObj;
+	public UnityEngine.UI.Image CastBar;
+	public UnityEngine.UI.Text NameText;
+
+	public UnityEngine.UI.Text ArcaneChargesText;
+
+	public GameObject Bars;
+
+	public GameObject ArcaneCharges;
+
+	public void Init(Hero pHero)
+	{
+		if (pHero.PlayerType == Hero.PlayerTypes.LocalPlayer)
+		{
+			HpBar.sprite = GameManager.Instance.PlayerBarImageSprite;
+		}
+		else if(pHero.PlayerType == Hero.PlayerTypes.FriendlyPlayer)
+		{
+			HpBar.sprite = GameManager.Instance.FriendlyBarImageSprite;
+		}
+		else
+        {
+			HpBar.sprite = GameManager.Instance.EnemyBarImageSprite;
+		}
+
+		SetName(pHero);
+
+		HpBar.fillAmount = 1.0f;
+		HpBarActive.fillAmount = 1.0f;
+	}
+
+	public void SetName(Hero pHero)
+	{
+		string temp = pHero.Nickname;
+		var tempparts = System.Text.RegularExpressions.Regex.Replace(temp, @"[\d-]", string.Empty);
+		tempparts = tempparts.ToLower();
+		if (tempparts.Length > 0)
+			tempparts = (tempparts[0] + string.Empty).ToUpper() + tempparts.Substring(1, tempparts.Length - 1);
+		NameText.text = tempparts.Trim();
+
+	}
+
+
+
+
+	void Update()
+	{
+		HpBarActive.fillAmount = Mathf.MoveTowards( HpBarActive.fillAmount, HpBar.fillAmount, Time.deltaTime * 0.1f );
+	}
+}
