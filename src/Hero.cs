@@ -573,7 +573,7 @@ public class Hero : MonoBehaviour
     
     private void RefreshKeybinds()
     {
-        if (GameManager.Instance.MainMenu.KeybindsType == UIMain.KeybindsTypes.WASD)
+        if (GameManager.Instance.MainMenu.KeybindsType == UIMain.KeybindsTypes.Default)
         {
             GameManager.Instance.GameHUD.SkillSlot_1.SetupKeybind("w");
             GameManager.Instance.GameHUD.SkillSlot_2.SetupKeybind("a");

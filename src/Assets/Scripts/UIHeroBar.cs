@@ -17,7 +17,7 @@ public class UIHeroBar : MonoBehaviour
 
 	public void Init(Hero pHero)
 	{
-		if (pHero.PlayerType == Hero.PlayerTypes.LocalPlayer)
+		if (pHero.PlayerType == Hero.PlayerTypes.Player)
 		{
 			HpBar.sprite = GameManager.Instance.PlayerBarImageSprite;
 		}

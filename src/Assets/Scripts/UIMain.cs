@@ -67,6 +67,10 @@ public class UIMain : MonoBehaviour {
 
 	void UpdateCharRotation()
 	{
+		if ( Input.GetMouseButton(0) )
+			charRot *= Quaternion.Euler( 0.0f, ( prevMousePos.x - Input.mousePosition.x ) * RotSpeed * Time.deltaTime, 0.0f );
+		prevMousePos = Input.mousePosition;
+		CharsRotator.localRotation = Quaternion.Slerp( CharsRotator.localRotation, charRot, Time.deltaTime * RotDamp );
 	}
 
 	void ResetCharRotation()
@@ -376,6 +380,12 @@ public class UIMain : MonoBehaviour {
 	public void OnChangeNickClick()
 	{
 		NicknameInput.Select ();
+	}
+
+	void Awake()
+	{
+		ResetCharRotation();
+		KeybindsType = (KeybindsTypes) PlayerPrefs.GetInt( "KeybindsType", 0 );
 	}
 
 	void OnEnable()

@@ -418,6 +418,7 @@ public class GameManager : MonoBehaviour {
         m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.MOVE), OnMove);
         m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.CHAT), OnChat);
         m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.BONUS_SPAWNED), OnBonusSpawned);
+        m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.BONUS_COLLECTED), OnBonusCollected);
         m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.STATUS_UPDATE), OnStatusUpdate);
         m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.GAME_UPDATE), OnGameUpdate);
         m_pClient.AddListener(MsgPacket.GetType(MsgPacket.MsgTypeInfo.MsgTypes.RESTORE_HP), OnRestoreHp);
@@ -680,6 +681,7 @@ public class GameManager : MonoBehaviour {
 
     public void ResetNickname()
     {
+        SetNickname(GameUtils.Random<string>(DefaultNicknames));
     }
 
     public string Nickname
@@ -1003,6 +1005,7 @@ public class GameManager : MonoBehaviour {
 
     void SpawnBonus(Skill.SkillTypes eType, int iPos, int iBonusID, bool bInstant = false)
     {
+        StartCoroutine(SpawnBonusSafe(m_pBonusPositions.Find(iPos + string.Empty).position, eType, iPos, iBonusID, bInstant));
     }
 
     IEnumerator SpawnBonusSafe(Vector3 kPos,Skill.SkillTypes eBonusType,int iPos,int iBonusID,bool bInstant)
@@ -1015,11 +1018,16 @@ public class GameManager : MonoBehaviour {
                 fTimetoWait = 0.01f;
             yield return new WaitForSeconds(fTimetoWait);
         }
+        Bonus.BonusTypes eType = Bonus.GetBonusType(eBonusType);
+        Bonus pBonus = EffectsManager.Instance.AddEffect("Bonus" + eType, kPos).GetComponent<Bonus>();
+        pBonus.BonusType = eType;
+        pBonus.BonusID = iBonusID;
+        m_kBonuses[iBonusID] = pBonus;
     }
 
     public void SendBonusCollect(Bonus pCollectedBonus)
     {
-
+        m_pClient.SendToServer(new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.BONUS_COLLECTED, m_pClient.ID + "_" + pCollectedBonus.BonusID));
     }
 
     void OnBonusCollected(MsgPacket kData)
@@ -1320,6 +1328,7 @@ public class GameManager : MonoBehaviour {
     
     void OnLoginWithPlayerClass(Hero.HeroClasses eClass)
     {
+        SelectClass(eClass);
         LoginMenu.ShowConnecting();
         m_pClient.Connect(null);
     }
@@ -2739,6 +2748,11 @@ public class GameManager : MonoBehaviour {
 
     public void ShowUnlockedPotions()
     {
+        PlayerPrefs.SetInt("UnlockedPotionsShown", 1);
+        PlayerPrefs.Save();
+        UnlockedUI.gameObject.SetActive(false);
+        UnlockedUI.gameObject.SetActive(true);
+        UnlockedUI.SetupUnlockedPotions();
     }
 
     public void ShowUnlockedSkill(Skill pSkill)

@@ -39,6 +39,10 @@ public class UIGameHUD : MonoBehaviour {
 
 
     public void LeaveMatchClick () {
+    if (++numTimesClickedLeave < 2)
+      ShowNotice("Click again to leave the match");
+    else
+      GameManager.Instance.LeaveMatch();
   }
 
   public void ShowDamageEffect() {
@@ -178,7 +182,7 @@ public class UIGameHUD : MonoBehaviour {
     FriendlyBg.SetActive(true);
     EnemyBg.SetActive(false);
 
-    if (pTarget.PlayerType == Hero.PlayerTypes.User) {
+    if (pTarget.PlayerType == Hero.PlayerTypes.Player) {
       TargetHpBar.sprite = GameManager.Instance.PlayerBarImageSprite;
     }
     else if (pTarget.PlayerType == Hero.PlayerTypes.FriendlyPlayer) {

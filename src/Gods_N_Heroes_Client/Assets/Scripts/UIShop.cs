@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Holoville.HOTween;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Holoville.HOTween;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -258,6 +257,8 @@ public class UISkillSlot : MonoBehaviour
 
 
         CannotCastObject.SetActive(!CanCastSkillSlot());
+        if (Input.GetKeyDown(Keybind))
+            OnSkillSlotClick();
 
 
         if (GLOBAL_CD > 0)
@@ -374,7 +375,7 @@ public class UISkillSlot : MonoBehaviour
         }
 
 
-        if (GameManager.SkillshotReady == false && m_pSkill.SkillshotType != Skill.SkillshotTypes.NONE )
+        if (GameManager.SkillshotReady == false && m_pSkill.SkillshotType != Skill.SkillShotTypes.NONE )
         {
             Debug.Log("place skillshot now!");
             GameManager.Instance.WaitForSkillshot( this );

@@ -68,7 +68,7 @@ public class SpellAOE : MonoBehaviour
         Vector3 kOrigin = pCaster.transform.position;
         if (!m_forceLocalPositionsForCheck)
         {
-            if (GameManager.Instance.GetSkill(m_eSkillType).SkillshotType != Skill.SkillshotTypes.CastOrigin)
+            if (GameManager.Instance.GetSkill(m_eSkillType).SkillshotType != Skill.SkillShotTypes.CastOrigin)
             {
                 kOrigin = GameManager.Instance.GetSkillShotPosition();
             }

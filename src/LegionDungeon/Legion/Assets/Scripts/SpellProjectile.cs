@@ -159,7 +159,7 @@ public class SpellProjectile : MonoBehaviour
 
             float fRTT = GameManager.Instance.GetRTT()/1000f;
 
-            if (m_pCaster.PlayerType != PlayerType.Local)
+            if (m_pCaster.PlayerType != Hero.PlayerTypes.Player)
             {
                 float time = dist / spellTime;
                 if (m_pTarget.otherHeroRTT > 200 && time > fRTT)

@@ -1,7 +1,3 @@
-using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.Achievements;
-using Messages;
 using System;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
