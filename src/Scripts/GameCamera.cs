@@ -13,7 +13,7 @@ public class GameCamera : MonoBehaviour {
 	
 	void LateUpdate () 
 	{
-		if (GameManager.Instance.ThePlayer == null)
+		if (GameManager.Instance.ThePlayer == null || (DontFollow && !snapInstantly))
 			return;
 
 		Vector3 target = new Vector3(

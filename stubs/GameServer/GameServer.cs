@@ -44,7 +44,7 @@ public partial class GameServer
     public string ClientVersion = GameClient.CLIENT_VERSION;
     public List<string> BannedUDIDs = new List<string>();
     // game rules sent at login
-    public int StartGold = 200, StartRating = 1000, ExpNextRateBase = 50, BaseHp = 100, HpPerLevel = 10, PowerPerLevel = 2;
+    public int StartGold = 200, StartRating = 0, ExpNextRateBase = 50, BaseHp = 100, HpPerLevel = 10, PowerPerLevel = 2;
     public int SkillLevel3 = 2, SkillLevel4 = 4, SkillLevel5 = 6, GoldFee = 10;
     public float GlobalCooldown = 0.5f;
     // kept up to date by the matches part

@@ -785,6 +785,7 @@ public partial class GameServer
             }
             Profile pProfile = h.Client.Profile;
             pProfile.Gold += iGold;
+            pProfile.UnlockedPotions = true;
             pProfile.Rating = Math.Max(0, pProfile.Rating + (eResult == GameManager.GameResultsTypes.win ? 10 : eResult == GameManager.GameResultsTypes.lose ? -5 : 0));
             int iLevel = pProfile.Level.TryGetValue(h.Class, out int l) ? l : 1;
             int iExp = (pProfile.Exp.TryGetValue(h.Class, out int e) ? e : 0) + iXp;

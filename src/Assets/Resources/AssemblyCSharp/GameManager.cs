@@ -442,7 +442,7 @@ public class GameManager : MonoBehaviour {
 
         ChestOpenMenu.Chest3d.SetActive(false);
 
-        GameClient.Server = GameClient.Servers.Live;
+        GameClient.Server = (GameClient.Servers)Enum.Parse(typeof(GameClient.Servers), PlayerPrefs.GetString("LastServerType", "Live"));
         SetNickname(Nickname);
         this.ShowMenu<UILoginMenu>();
         if (FirstLogin == true)
@@ -653,6 +653,7 @@ public class GameManager : MonoBehaviour {
         Disconnect();
         PlayerPrefs.DeleteAll(); 
         PlayerPrefs.Save();
+        UDID = GenerateUDID();
         ResetNickname();
         yield return new WaitForSeconds(0.1f);
 
