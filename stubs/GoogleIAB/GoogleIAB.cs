@@ -17,11 +17,31 @@ public class GoogleSkuInfo
     public string price;
 }
 
-// All answers come at once, through the events, on the caller's thread.
+// The plugin's own object: it raises the answers on a later frame, as the real plugin's messages arrive.
+public class GoogleIABManager : UnityEngine.MonoBehaviour
+{
+    internal static readonly Queue<Action> s_kAnswers = new Queue<Action>();
+
+    void Update()
+    {
+        while (s_kAnswers.Count > 0)
+            s_kAnswers.Dequeue()();
+    }
+}
+
+// All answers come through the events, on the main thread, a frame after the call.
 public static class GoogleIAB
 {
     private static readonly Dictionary<string, string> s_kPrices = new Dictionary<string, string>();
     private static string s_strPaidToken;
+    private static GoogleIABManager s_pManager;
+
+    private static void Answer(Action pAnswer)
+    {
+        if (s_pManager == null)
+            s_pManager = new UnityEngine.GameObject("GoogleIABManager").AddComponent<GoogleIABManager>();
+        GoogleIABManager.s_kAnswers.Enqueue(pAnswer);
+    }
 
     // Raised by queryInventory: owned purchases (none) and the listings of the asked skus that have a price set.
     public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
@@ -49,7 +69,7 @@ public static class GoogleIAB
                 aInfos.Add(new GoogleSkuInfo { productId = strSku, price = strPrice });
             }
         }
-        queryInventorySucceededEvent?.Invoke(new List<GooglePurchase>(), aInfos);
+        Answer(() => queryInventorySucceededEvent?.Invoke(new List<GooglePurchase>(), aInfos));
     }
 
     // Fails ("unpaid") unless a test armed exactly one success with TestMarkNextPurchasePaid.
@@ -59,10 +79,10 @@ public static class GoogleIAB
         s_strPaidToken = null;
         if (strToken == null)
         {
-            purchaseFailedEvent?.Invoke("unpaid");
+            Answer(() => purchaseFailedEvent?.Invoke("unpaid"));
             return;
         }
-        purchaseSucceededEvent?.Invoke(new GooglePurchase { productId = strSku, purchaseToken = strToken, developerPayload = strDeveloperPayload });
+        Answer(() => purchaseSucceededEvent?.Invoke(new GooglePurchase { productId = strSku, purchaseToken = strToken, developerPayload = strDeveloperPayload }));
     }
 
     // Records the sku as consumed.

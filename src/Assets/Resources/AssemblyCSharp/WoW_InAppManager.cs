@@ -41,6 +41,13 @@ public class WoW_InAppManager : MonoBehaviour
         GoogleIAB.queryInventory(skus.ToArray());
     }
 
+    void OnDestroy()
+    {
+        GoogleIAB.queryInventorySucceededEvent -= OnQueryInventorySucceeded;
+        GoogleIAB.purchaseSucceededEvent -= OnPurchaseSucceeded;
+        GoogleIAB.purchaseFailedEvent -= OnPurchaseFailed;
+    }
+
     void OnQueryInventorySucceeded(List<GooglePurchase> kPurchases, List<GoogleSkuInfo> kSkus)
     {
         for (int i = 0; i < kSkus.Count; i++)
