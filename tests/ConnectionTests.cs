@@ -1,33 +1,5 @@
 using System;
-using System.IO;
-using System.Linq;
 using Xunit;
-
-// What reached the server stand-in: its console lines ("[server] <- 1 MOVE|..."), heard while it lives.
-public sealed class Heard : IDisposable
-{
-    readonly TextWriter m_pOld = Console.Out;
-    readonly StringWriter m_pText = new StringWriter();
-    readonly TextWriter m_pSync;
-
-    public Heard()
-    {
-        m_pSync = TextWriter.Synchronized(m_pText);
-        Console.SetOut(m_pSync);
-    }
-
-    // a packet of that type reached the server
-    public bool Got(string strType)
-    {
-        lock (m_pSync)
-            return m_pText.ToString().Split('\n').Any(l => l.StartsWith("[server] <- ") && l.Contains(" " + strType + "|"));
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_pOld);
-    }
-}
 
 public class ConnectionTests
 {
@@ -145,12 +117,11 @@ public class ConnectionTests
         GameManager.ENABLE_BOT_SESSION = true;
         try
         {
-            using (Heard kServer = new Heard())
             using (Game g = new Game())
             {
                 Assert.True(g.Until(() => GameManager.Instance.ThePlayer.IsPlaying, 30), "the bot did not get into a match");
-                Assert.True(kServer.Got("MATCH_REQUEST"));
-                Assert.True(g.Until(() => kServer.Got("MOVE") && kServer.Got("START_CAST"), 30), "the bot did not move and cast");
+                Assert.True(g.Received(" MATCH_REQUEST|") > 0);
+                Assert.True(g.Until(() => g.Received(" MOVE|") > 0 && g.Received(" START_CAST|") > 0, 30), "the bot did not move and cast");
             }
         }
         finally

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using UnityEngine;
 using WowExample;
 using Xunit;
@@ -13,9 +15,12 @@ public sealed class Game : IDisposable
     public readonly GameServer Server;
     public readonly string PrefsFolder;
     public readonly List<string> Log = new List<string>();
+    readonly TextWriter m_pOut = Console.Out;
+    readonly StringWriter m_pConsole = new StringWriter();
 
     public Game(Action<GameServer> pSetup = null, string strPrefsFolder = null)
     {
+        Console.SetOut(TextWriter.Synchronized(new Tee(m_pConsole, m_pOut)));
         Server = new GameServer(0) { MatchWaitSeconds = 0.2f };
         if (pSetup != null)
             pSetup(Server);
@@ -39,6 +44,23 @@ public sealed class Game : IDisposable
             return Log.Exists(l => l.Contains(strPart));
     }
 
+    // how many packets the server stand-in got ("[server] <- 1 TYPE|data") / sent ("-> ") whose line holds that part
+    public int Received(string strPart)
+    {
+        return ServerLines("[server] <- ", strPart);
+    }
+
+    public int Answered(string strPart)
+    {
+        return ServerLines("[server] -> ", strPart);
+    }
+
+    int ServerLines(string strStart, string strPart)
+    {
+        lock (m_pConsole)
+            return m_pConsole.ToString().Split('\n').Count(l => l.StartsWith(strStart) && l.Contains(strPart));
+    }
+
     // runs typed commands, as the example's console does
     public void Run(params string[] kCommands)
     {
@@ -56,6 +78,7 @@ public sealed class Game : IDisposable
                 return false;
             Commands.RunFor(0.05f);
         }
+        Commands.TickNow();
         return true;
     }
 
@@ -69,7 +92,7 @@ public sealed class Game : IDisposable
         return Find(strPath).activeInHierarchy;
     }
 
-    public string Screen(string strPath = null)
+    public string Screen(string strPath = "")
     {
         return Commands.Show(strPath);
     }
@@ -93,9 +116,34 @@ public sealed class Game : IDisposable
         Scene.Unload();
         Debug.Logged -= OnLogged;
         Server.Stop();
+        Console.SetOut(m_pOut);
         GameClient.CLIENT_VERSION = "1.0";
         Time.timeScale = 1.0f;
         if (Directory.Exists(PrefsFolder))
             Directory.Delete(PrefsFolder, true);
+    }
+}
+
+// the console goes on to the test's output and is kept for Received / Answered
+sealed class Tee : TextWriter
+{
+    readonly TextWriter m_pKept, m_pOut;
+
+    public Tee(TextWriter pKept, TextWriter pOut)
+    {
+        m_pKept = pKept;
+        m_pOut = pOut;
+    }
+
+    public override Encoding Encoding
+    {
+        get { return Encoding.UTF8; }
+    }
+
+    public override void Write(char c)
+    {
+        lock (m_pKept)
+            m_pKept.Write(c);
+        m_pOut.Write(c);
     }
 }

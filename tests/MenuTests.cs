@@ -116,7 +116,6 @@ public class MenuTests
     [Fact]
     public void EarnedAchievementsAreRecordedAndTheButtonShowsTheListOnceLoggedIn()
     {
-        using (Heard kServer = new Heard())
         using (Game g = new Game())
         {
             Social.ReportedProgress.Clear();
@@ -130,7 +129,7 @@ public class MenuTests
             Assert.Equal(iShown, Social.AchievementsUIShown);
             g.Run("press Canvas/MainMenu/Achievements", "wait 0.3");
             Assert.Equal(iShown + 1, Social.AchievementsUIShown);
-            Assert.True(kServer.Got("WATCH_ACHIEVEMENTS"));
+            Assert.True(g.Received(" WATCH_ACHIEVEMENTS|") > 0);
         }
     }
 

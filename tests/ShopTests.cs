@@ -1,35 +1,12 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine.UI;
 using Xunit;
 
 // Jobs 5 and 18-22: class unlock, shop with gold and in-app, free gold, surprise chests, potions.
-public class ShopTests : IDisposable
+public class ShopTests
 {
     const string FREE_GOLD_TIMER = "Canvas/ShopPanel/FreeGold/TimerText";
-    readonly TextWriter m_pOldOut = Console.Out;
-    readonly StringWriter m_pConsole = new StringWriter();
-    readonly TextWriter m_pSync;
-
-    // the console is kept while a test runs: the server stand-in logs each packet it gets ("[server] <- 1 TYPE|data")
-    public ShopTests()
-    {
-        m_pSync = TextWriter.Synchronized(m_pConsole);
-        Console.SetOut(m_pSync);
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_pOldOut);
-    }
-
-    // how many packets the server got whose line holds this part
-    int Sent(string strPart)
-    {
-        lock (m_pSync)
-            return m_pConsole.ToString().Split('\n').Count(l => l.StartsWith("[server] <- ") && l.Contains(strPart));
-    }
 
     static string Text(Game g, string strPath)
     {
@@ -49,8 +26,8 @@ public class ShopTests : IDisposable
             g.Login("OnWarlockClick");
             Assert.True(g.Shown("Canvas/MainMenu/LockedChar"));
             g.Run("press Canvas/MainMenu/LockedChar/Unlock");
-            Assert.True(g.Until(() => Sent("PURCHASE_ABORTED|") == 1));
-            Assert.Equal(1, Sent("PURCHASE_START|"));
+            Assert.True(g.Until(() => g.Received("PURCHASE_ABORTED|") == 1));
+            Assert.Equal(1, g.Received("PURCHASE_START|"));
             Assert.Contains("purchase failed! unpaid", g.Screen("Canvas/InappFeedback"));
             Assert.True(g.Shown("Canvas/MainMenu/LockedChar"));
             Assert.False(GameManager.PlayerData.UnlockedWarlock || Profile(g).UnlockedWarlock);
@@ -69,7 +46,7 @@ public class ShopTests : IDisposable
             g.Run("press Canvas/ShopPanel/Potions/PotXp");
             Assert.Contains("not enough gold!", g.Screen("Canvas/WaitingPopup"));
             g.Run("wait 0.5");
-            Assert.Equal(1, Sent("SOFT_PURCHASE|"));
+            Assert.Equal(1, g.Received("SOFT_PURCHASE|"));
             Assert.Equal((30, 1), (Profile(g).Gold, Profile(g).PotXp));
         }
     }
@@ -121,11 +98,11 @@ public class ShopTests : IDisposable
             Assert.Matches("gold|potions", Text(g, "Canvas/ChestOpenMenu/RewardText"));
             g.Run("press Canvas/ChestOpenMenu/Close", "press Canvas/MainMenu/ChestButton", "press Canvas/SurpriseChest/ChestPay");
             Assert.Contains("purchase failed! unpaid", g.Screen("Canvas/InappFeedback"));
-            Assert.Equal(1, Sent("SPIN_AND_WIN|"));
+            Assert.Equal(1, g.Received("SPIN_AND_WIN|"));
             g.Server.MarkTokenValid("chest");
             GoogleIAB.TestMarkNextPurchasePaid("chest");
             g.Run("press Canvas/InappFeedback/Close", "press Canvas/MainMenu/ChestButton", "press Canvas/SurpriseChest/ChestPay");
-            Assert.True(g.Until(() => Sent("SPIN_AND_WIN|") == 2 && g.Shown("Canvas/ChestOpenMenu")));
+            Assert.True(g.Until(() => g.Received("SPIN_AND_WIN|") == 2 && g.Shown("Canvas/ChestOpenMenu")));
             Assert.Equal((0, false), (Profile(g).SurpriseChests, Profile(g).DailyChest));
         }
     }
@@ -148,8 +125,8 @@ public class ShopTests : IDisposable
             g.Run("wait 0.1", "press Canvas/MainMenu/GameSelection/PlayButton/Play");
             Assert.True(g.Shown("Canvas/MainMenu/PotionChoice"));
             g.Run("press Canvas/MainMenu/PotionChoice/PotHp", "press Canvas/MainMenu/PotionChoice/Confirm");
-            Assert.True(g.Until(() => Sent("MATCH_REQUEST|") == 1));
-            Assert.Equal(1, Sent("_WIZARD_010"));
+            Assert.True(g.Until(() => g.Received("MATCH_REQUEST|") == 1));
+            Assert.Equal(1, g.Received("_WIZARD_010"));
             Assert.True(g.Until(() => pr.PotHp == 0));
         }
     }
@@ -164,7 +141,7 @@ public class ShopTests : IDisposable
             g.Login();
             GameManager.Instance.ValidatePurchase(new GooglePurchase { productId = strProduct, purchaseToken = strToken });
             Assert.True(g.Until(() => g.Screen("Canvas/InappFeedback").Contains("not valid token " + strProduct)));
-            Assert.Equal(1, Sent("VALIDATE_PURCHASE|1_" + strSent));
+            Assert.Equal(1, g.Received("VALIDATE_PURCHASE|1_" + strSent));
             Assert.Contains(strProduct, GoogleIAB.Consumed);
         }
     }

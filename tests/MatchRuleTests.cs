@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using MsgTypes = MsgPacket.MsgTypeInfo.MsgTypes;
+
+// The rules the match jobs rest on, with the server's packets handed to the client as GameClient hands them on.
+public class MatchRuleTests : IDisposable
+{
+    const string SPAWNS = "Stage/Enviroment/MapForest01/SpawnPositions/";
+    const string ONE_V_ONE = "P$1$1$44$0$0|Bot$100000$0$66$0$0|";
+    readonly Game g = new Game();
+
+    public void Dispose()
+    {
+        g.Dispose();
+    }
+
+    static Hero Player
+    {
+        get { return GameManager.Instance.ThePlayer; }
+    }
+
+    void Hand(MsgTypes eType, string strData)
+    {
+        GameClient pClient = g.Find("GameManager").GetComponent<GameClient>();
+        typeof(GameClient).GetMethod("Dispatch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pClient, new object[] { new MsgPacket(eType, strData) });
+        g.Run("wait 0.05");
+    }
+
+    // logged in (client 1), then a match of that users string starts with every hero's status, until it takes clicks
+    void Start(GameManager.GameplayTypes eGameplay, string strUsers)
+    {
+        g.Login();
+        Hand(MsgTypes.WAITING_FOR_MATCH, "1_" + (int)eGameplay + "_MapForest01");
+        Hand(MsgTypes.MATCH_START, "1_1_" + (int)eGameplay + "_" + strUsers + "_5");
+        foreach (string strUser in strUsers.Split('|', StringSplitOptions.RemoveEmptyEntries))
+            Hand(MsgTypes.STATUS_UPDATE, strUser.Split('$')[1] + "_00000000_00000_110_110_10_3_0_0");
+        g.Run("wait 0.6");
+    }
+
+    static bool EffectShown(string strName)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Any(t => t.parent == null && t.gameObject.activeInHierarchy && t.name.StartsWith(strName + "_"));
+    }
+
+    [Theory]
+    [InlineData(GameManager.GameplayTypes.G1V1, ONE_V_ONE, "1 Player Blue/0,100000 Enemy Red/0")]
+    [InlineData(GameManager.GameplayTypes.G3V3, "P$1$1$44$1$0|Al$100001$2$44$0$0|Foe$100002$0$66$2$0|",
+                "1 Player Blue/1,100001 FriendlyPlayer Blue/0,100002 Enemy Red/2")]
+    [InlineData(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|X$100001$0$-1$3$0|Y$100002$4$-1$5$0|",
+                "1 Player 0,100001 Enemy 3,100002 Enemy 5")]
+    public void TheUsersStringMakesHeroesWithTheirTeamsAtTheirStartPositions(GameManager.GameplayTypes eGameplay, string strUsers, string strExpected)
+    {
+        Start(eGameplay, strUsers);
+        string[] kExpected = strExpected.Split(',');
+        foreach (string[] e in kExpected.Select(x => x.Split(' ')))
+        {
+            Hero h = GameManager.Instance.GetHero(int.Parse(e[0]));
+            Assert.Equal(e[1], h.PlayerType.ToString());
+            Assert.True(Vector3.Distance(g.Find(SPAWNS + e[2]).transform.position, h.transform.position) < 0.01f, e[0] + " not at " + e[2]);
+        }
+        Assert.Equal(kExpected.Count(x => x.Contains("Friendly")), GameManager.Instance.GameHUD.AllyLabels.Count(l => l.gameObject.activeSelf));
+        Assert.Equal(kExpected.Count(x => x.Contains("Enemy")), GameManager.Instance.GameHUD.EnemyLabels.Count(l => l.gameObject.activeSelf));
+    }
+
+    [Theory]
+    [InlineData(10, 0, "1000", "DamageText", "10")]
+    [InlineData(15, 0, "1100", "CriticalText", "15")]
+    [InlineData(0, -8, "0010", "AbsorbText", null)]
+    [InlineData(0, -8, "0011", null, null)]
+    public void TheHitFlagsShowDamageCriticalOrAbsorbedOnTheHero(int iDamage, int iAbsorbed, string strFlags, string strEffect, string strText)
+    {
+        Start(GameManager.GameplayTypes.G1V1, ONE_V_ONE);
+        int iHp = Player.Hp;
+        Hand(MsgTypes.SKILL_HIT, "100000_100000_1_" + iDamage + "_" + (int)Skill.SkillTypes.FIREBOLT + "_" + iAbsorbed + "_0_" + strFlags);
+        Assert.Equal(iHp - iDamage, Player.Hp);
+        foreach (string s in new[] { "DamageText", "CriticalText", "AbsorbText" })
+            Assert.Equal(s == strEffect, EffectShown(s));
+        if (strText != null)
+            Assert.Contains("Text: \"" + strText + "\"", g.Screen(g.Find(strEffect + "_*").name));
+    }
+
+    [Theory]
+    [InlineData("10000000", "FrozenBlock", "frozen")]
+    [InlineData("01000000", "StunnedStatus", "stunned")]
+    [InlineData("00100000", "PolymorphStatus", "polymorph")]
+    [InlineData("00010000", "SilencedStatus", "silenced")]
+    [InlineData("00001000", "RootedStatus", "rooted")]
+    [InlineData("00000100", "FearedStatus", "feared")]
+    [InlineData("00000003", "UIObjects/HeroBar/ArcaneCharges", null)]
+    public void TheStatusStringShowsStatusesOnTheHeroAndTheHud(string strStatus, string strOnHero, string strOnHud)
+    {
+        Start(GameManager.GameplayTypes.G1V1, ONE_V_ONE);
+        Hand(MsgTypes.STATUS_UPDATE, "1_" + strStatus + "_00000_100_110_10_3_0_0");
+        Assert.True(g.Shown("TheHero/" + strOnHero));
+        Assert.Equal(strOnHud != null, g.Find("Canvas/HUD/statusEffects").transform.Cast<Transform>().Any(t => t.gameObject.activeSelf));
+        if (strOnHud != null)
+            Assert.True(g.Shown("Canvas/HUD/statusEffects/" + strOnHud));
+        Hand(MsgTypes.STATUS_UPDATE, "1_00000000_00000_100_110_10_3_0_0");
+        Assert.False(g.Shown("TheHero/" + strOnHero));
+    }
+
+    [Theory]
+    [InlineData("1 near", true, null)]
+    [InlineData("3 far", false, "TooFarFeedback")]
+    [InlineData("1 cooldown", false, null)]
+    [InlineData("1 frozen", false, "CannotCastObject")]
+    public void ASkillOutOfRangeOnCooldownOrUnderControlIsNotCast(string strCase, bool bCast, string strFeedback)
+    {
+        // free-for-all spawns on a circle of 12: the bot at 1 stands 12 away (in range 20), at 3 24 away
+        string strPos = strCase.Split(' ')[0];
+        Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|Bot$100001$0$-1$" + strPos + "$0|");
+        Vector3 kBot = g.Find(SPAWNS + strPos).transform.position;
+        g.Run(FormattableString.Invariant($"click {kBot.x} {kBot.z}"));
+        Assert.Equal(100001, Player.GetTarget().HeroID);
+        UISkillSlot pSlot = GameManager.Instance.GameHUD.SkillSlot_2;
+        if (strCase.EndsWith("cooldown"))
+            pSlot.TriggerCooldown(5);
+        if (strCase.EndsWith("frozen"))
+            Hand(MsgTypes.STATUS_UPDATE, "1_10000000_00000_100_110_10_3_0_0");
+        g.Run("press Canvas/HUD/SkillSlots/SkillSlot_2");
+        Assert.Equal(bCast, g.Until(() => g.Received("1 START_CAST|1_100001_" + (int)Skill.SkillTypes.ICE_LANCE + "_") > 0, 1));
+        if (strFeedback != null)
+            Assert.True(g.Shown("Canvas/HUD/SkillSlots/SkillSlot_2/" + strFeedback));
+    }
+}
