@@ -92,6 +92,12 @@ public sealed class Game : IDisposable
         return Find(strPath).activeInHierarchy;
     }
 
+    // the text of the Text at that path
+    public string Text(string strPath)
+    {
+        return Find(strPath).GetComponent<UnityEngine.UI.Text>().text;
+    }
+
     public string Screen(string strPath = "")
     {
         return Commands.Show(strPath);

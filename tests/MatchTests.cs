@@ -18,11 +18,6 @@ public class MatchTests
         return g.Find("User_*").GetComponent<Hero>();
     }
 
-    static string Text(Game g, string strPath)
-    {
-        return g.Find(strPath).GetComponent<Text>().text;
-    }
-
     static float Flat(Vector3 a, Vector3 b)
     {
         return Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z));
@@ -70,13 +65,13 @@ public class MatchTests
             string strSpawns = "Stage/Enviroment/MapForest01/SpawnPositions/";
             Assert.True(Flat(Player.transform.position, g.Find(strSpawns + "Blue/0").transform.position) < 0.01f);
             Assert.True(Flat(Bot(g).transform.position, g.Find(strSpawns + "Red/0").transform.position) < 0.01f);
-            Assert.Equal(GameManager.Instance.Nickname, Text(g, "Canvas/HUD/PlayerLabel/NameText"));
-            Assert.Equal(Bot(g).Nickname, Text(g, "Canvas/HUD/EnemyLabel_0/NameText"));
+            Assert.Equal(GameManager.Instance.Nickname, g.Text("Canvas/HUD/PlayerLabel/NameText"));
+            Assert.Equal(Bot(g).Nickname, g.Text("Canvas/HUD/EnemyLabel_0/NameText"));
             Assert.False(g.Shown("Canvas/HUD/EnemyLabel_1"));
             Assert.True(g.Shown("Canvas/HUD/ScoreCounterPlayer/Point_3") && !g.Shown("Canvas/HUD/ScoreCounterPlayer/Point_4"));
             Assert.False(g.Shown("Canvas/HUD/ScoreCounterEnemy/Point_1/Scored"));
-            Assert.True(g.Until(() => Text(g, "Canvas/HUD/GameTimeText") == "0:02", 4));
-            Assert.Equal("Match Started!", Text(g, "Canvas/HUD/Notice/NoticeText"));
+            Assert.True(g.Until(() => g.Text("Canvas/HUD/GameTimeText") == "0:02", 4));
+            Assert.Equal("Match Started!", g.Text("Canvas/HUD/Notice/NoticeText"));
         }
     }
 
@@ -101,7 +96,7 @@ public class MatchTests
             Assert.True(g.Until(() => Flat(Player.transform.position, new Vector3(2, 0, -6)) < 0.1f, 6));
             g.Run("click 12 -6");
             Assert.True(g.Shown("Canvas/HUD/TargetObject"));
-            Assert.Equal(pBot.Nickname, Text(g, "Canvas/HUD/TargetObject/TargetNameText"));
+            Assert.Equal(pBot.Nickname, g.Text("Canvas/HUD/TargetObject/TargetNameText"));
             int iHp = pBot.Hp;
             g.Run("key a");
             Assert.True(g.Until(() => Player.Mp < 10, 2), "no mana spent");
@@ -118,7 +113,7 @@ public class MatchTests
         {
             Assert.True(g.Until(() => Player.IsDead(), 6), "the bot did not kill the player");
             Assert.True(g.Shown("TheHero/Grave"));
-            Assert.True(g.Until(() => g.Shown("Canvas/RespawnMenu") && Text(g, "Canvas/RespawnMenu/ResTimerText").StartsWith("Respawning in "), 2));
+            Assert.True(g.Until(() => g.Shown("Canvas/RespawnMenu") && g.Text("Canvas/RespawnMenu/ResTimerText").StartsWith("Respawning in "), 2));
             Assert.True(g.Until(() => !Player.IsDead(), 5), "no respawn");
             Assert.False(g.Shown("Canvas/RespawnMenu"));
             Assert.True(Flat(Player.transform.position, g.Find("Stage/Enviroment/MapForest01/SpawnPositions/Blue/0").transform.position) < 0.01f);
@@ -159,15 +154,15 @@ public class MatchTests
     {
         using (Game g = Play(s => { s.MatchSeconds = 2; s.ExpNextRateBase = 10; }))
         {
-            Assert.True(g.Until(() => g.Shown("Canvas/HUD/Notice") && Text(g, "Canvas/HUD/Notice/NoticeText") == "Match Ended!", 4));
+            Assert.True(g.Until(() => g.Shown("Canvas/HUD/Notice") && g.Text("Canvas/HUD/Notice/NoticeText") == "Match Ended!", 4));
             Assert.True(g.Until(() => g.Shown("Canvas/GameResultsMenu"), 4));
             Assert.True(g.Shown("Canvas/GameResultsMenu/Draw") && !g.Shown("Canvas/GameResultsMenu/YouWin"));
-            Assert.True(g.Until(() => Text(g, "Canvas/GameResultsMenu/XpRewardText").StartsWith("+1"), 3), "xp not counting");
-            Assert.True(g.Until(() => g.Shown("Canvas/GameResultsMenu/LevelUpStuff") && Text(g, "Canvas/GameResultsMenu/LevelText") == "2", 4));
+            Assert.True(g.Until(() => g.Text("Canvas/GameResultsMenu/XpRewardText").StartsWith("+1"), 3), "xp not counting");
+            Assert.True(g.Until(() => g.Shown("Canvas/GameResultsMenu/LevelUpStuff") && g.Text("Canvas/GameResultsMenu/LevelText") == "2", 4));
             Assert.True(g.Until(() => g.Shown("Canvas/GameResultsMenu/CollectButton"), 5));
             g.Run("press Canvas/GameResultsMenu/CollectButton");
             Assert.True(g.Shown("Canvas/MainMenu"));
-            Assert.True(g.Until(() => Text(g, "Canvas/MainMenu/GoldText") == "205", 4));
+            Assert.True(g.Until(() => g.Text("Canvas/MainMenu/GoldText") == "205", 4));
         }
     }
 
@@ -186,7 +181,7 @@ public class MatchTests
             else
             {
                 g.Run("press Canvas/HUD/Leave");
-                Assert.Equal("Click again to leave the match", Text(g, "Canvas/HUD/Notice/NoticeText"));
+                Assert.Equal("Click again to leave the match", g.Text("Canvas/HUD/Notice/NoticeText"));
                 Assert.True(Player.IsPlaying);
                 g.Run("press Canvas/HUD/Leave");
             }

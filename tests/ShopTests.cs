@@ -8,11 +8,6 @@ public class ShopTests
 {
     const string FREE_GOLD_TIMER = "Canvas/ShopPanel/FreeGold/TimerText";
 
-    static string Text(Game g, string strPath)
-    {
-        return g.Find(strPath).GetComponent<Text>().text;
-    }
-
     static GameServer.Profile Profile(Game g)
     {
         return g.Server.Clients.First().Profile;
@@ -41,7 +36,7 @@ public class ShopTests
         {
             g.Login();
             g.Run("press Canvas/MainMenu/Shop", "press Canvas/ShopPanel/Potions/PotXp");
-            Assert.True(g.Until(() => Text(g, "Canvas/MainMenu/GoldText") == "30"));
+            Assert.True(g.Until(() => g.Text("Canvas/MainMenu/GoldText") == "30"));
             Assert.Equal(1, GameManager.PlayerData.PotXp);
             g.Run("press Canvas/ShopPanel/Potions/PotXp");
             Assert.Contains("not enough gold!", g.Screen("Canvas/WaitingPopup"));
@@ -62,11 +57,11 @@ public class ShopTests
             GoogleIAB.TestMarkNextPurchasePaid("refused");
             g.Run("press Canvas/ShopPanel/Gold/gold_pack_02");
             Assert.True(g.Until(() => g.Screen("Canvas/InappFeedback").Contains("not valid token gold_pack_02")));
-            Assert.Equal("200", Text(g, "Canvas/MainMenu/GoldText"));
+            Assert.Equal("200", g.Text("Canvas/MainMenu/GoldText"));
             g.Server.MarkTokenValid("paid");
             GoogleIAB.TestMarkNextPurchasePaid("paid");
             g.Run("press Canvas/ShopPanel/Gold/gold_pack_02");
-            Assert.True(g.Until(() => Text(g, "Canvas/MainMenu/GoldText") == "700"));
+            Assert.True(g.Until(() => g.Text("Canvas/MainMenu/GoldText") == "700"));
             Assert.Equal(700, Profile(g).Gold);
         }
     }
@@ -79,11 +74,11 @@ public class ShopTests
             g.Login();
             g.Run("press Canvas/MainMenu/Shop", "press Canvas/ShopPanel/FreeGold");
             Assert.True(g.Logged("The ad was successfully shown."));
-            Assert.True(g.Until(() => Text(g, "Canvas/MainMenu/GoldText") == "250"));
-            Assert.True(g.Until(() => Text(g, FREE_GOLD_TIMER) == "3''"));
+            Assert.True(g.Until(() => g.Text("Canvas/MainMenu/GoldText") == "250"));
+            Assert.True(g.Until(() => g.Text(FREE_GOLD_TIMER) == "3''"));
             g.Run("press Canvas/ShopPanel/FreeGold");
             Assert.True(g.Until(() => g.Screen("Canvas/WaitingPopup").Contains("request failed!")));
-            Assert.Equal((250, "250"), (Profile(g).Gold, Text(g, "Canvas/MainMenu/GoldText")));
+            Assert.Equal((250, "250"), (Profile(g).Gold, g.Text("Canvas/MainMenu/GoldText")));
         }
     }
 
@@ -95,7 +90,7 @@ public class ShopTests
             g.Login();
             g.Run("press Canvas/MainMenu/FreeChestButton", "press Canvas/SurpriseChest/ChestFree");
             Assert.True(g.Until(() => g.Shown("Canvas/ChestOpenMenu")));
-            Assert.Matches("gold|potions", Text(g, "Canvas/ChestOpenMenu/RewardText"));
+            Assert.Matches("gold|potions", g.Text("Canvas/ChestOpenMenu/RewardText"));
             g.Run("press Canvas/ChestOpenMenu/Close", "press Canvas/MainMenu/ChestButton", "press Canvas/SurpriseChest/ChestPay");
             Assert.Contains("purchase failed! unpaid", g.Screen("Canvas/InappFeedback"));
             Assert.Equal(1, g.Received("SPIN_AND_WIN|"));
@@ -156,7 +151,7 @@ public class ShopTests
         using (Game g = new Game())
         {
             g.Run("call Canvas/ShopPanel/FreeGold UpdateTimerText " + iSeconds);
-            Assert.Equal(strText, Text(g, FREE_GOLD_TIMER));
+            Assert.Equal(strText, g.Text(FREE_GOLD_TIMER));
             Assert.Equal(bBadge, g.Find("Canvas/MainMenu/BadgeNewShop").activeSelf);
         }
     }
