@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using UnityEngine.UI;
 using Xunit;
 
 // Jobs 5 and 18-22: class unlock, shop with gold and in-app, free gold, surprise chests, potions.
