@@ -12,7 +12,7 @@ public class ConnectionTests
             string strUDID = GameManager.UDID;
             g.Restart();
             Assert.True(g.Shown("Canvas/LoginMenu/Connecting"));
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()), "no reconnection on the next start");
+            Assert.True(g.InMainMenu(), "no reconnection on the next start");
             Assert.Equal(strUDID, GameManager.UDID);
             Assert.Contains(strUDID, g.Screen("Canvas/MainMenu"));
             Assert.Contains("PRIEST", g.Screen("Canvas/MainMenu/SelectedClassText"));

@@ -107,7 +107,13 @@ public sealed class Game : IDisposable
     public void Login(string strButton = "OnFrostWizardClick")
     {
         Run("call GameManager " + strButton);
-        Assert.True(Until(() => Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()), "no main menu after " + strButton);
+        Assert.True(InMainMenu(), "no main menu after " + strButton);
+    }
+
+    // runs the game until the main menu shows, connected
+    public bool InMainMenu()
+    {
+        return Until(() => Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected());
     }
 
     // the scene goes, as when the application quits; the prefs stay for a next start

@@ -27,7 +27,7 @@ public class MenuTests
             Assert.True(g.Shown("Canvas/MainMenu/LockedChar"));
             Assert.False(g.Shown("Canvas/MainMenu/GameSelection"));
             g.Restart();
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()));
+            Assert.True(g.InMainMenu());
             Assert.Equal(Hero.HeroClasses.WARLOCK, GameManager.Instance.ThePlayer.HeroClass);
             Assert.True(g.Shown("Canvas/MainMenu/LockedChar"));
         }
@@ -42,7 +42,7 @@ public class MenuTests
             g.Run("type Canvas/MainMenu/NicknameInput Merlin", "press Canvas/MainMenu/ConfirmNickname");
             Assert.Contains("Merlin", g.Screen("TheHero"));
             g.Restart();
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()));
+            Assert.True(g.InMainMenu());
             Assert.Contains("NicknameText: \"Merlin\"", g.Screen("Canvas/MainMenu"));
             Assert.Contains("Merlin", g.Screen("TheHero"));
         }
@@ -66,9 +66,9 @@ public class MenuTests
             g.Run("press Canvas/OptionsPanel/Close");
             Assert.False(Playing(g, "click_close"));
             g.Restart();
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()));
+            Assert.True(g.InMainMenu());
             Assert.False(Playing(g, "menu_main"));
-            Assert.Equal("Q", g.Find("Canvas/HUD/SkillSlots/SkillSlot_1/KeybindText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("Q", g.Text("Canvas/HUD/SkillSlots/SkillSlot_1/KeybindText"));
             g.Run("press Canvas/MainMenu/Options");
             Assert.True(g.Shown("Canvas/OptionsPanel/SoundDisabledIcon"));
             Assert.True(g.Shown("Canvas/OptionsPanel/MusicDisabledIcon"));
@@ -145,7 +145,7 @@ public class MenuTests
             Assert.True(g.Until(() => g.Shown("Canvas/LoginMenu")));
             Assert.NotEqual("Merlin", GameManager.Instance.ThePlayer.Nickname);
             Assert.Equal(GameManager.Instance.ThePlayer.Nickname, GameManager.Instance.Nickname);
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()), "not connected again");
+            Assert.True(g.InMainMenu(), "not connected again");
             Assert.NotEqual(strUDID, GameManager.UDID);
             Assert.DoesNotContain("Merlin", g.Screen("Canvas/MainMenu"));
         }

@@ -42,7 +42,7 @@ public class RuleTests
             pProfile.Exp[Hero.HeroClasses.SHAMAN] = 5;
             Assert.Equal("012005,101000,207042,301000,401000", GameServer.ClassDataString(pProfile));
             g.Restart();
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()));
+            Assert.True(g.InMainMenu());
             Assert.Contains("LevelText: \"7\"", g.Screen("Canvas/MainMenu"));
             Assert.Contains("ExpText: \"42/350\"", g.Screen("Canvas/MainMenu"));
             g.Run("press Canvas/MainMenu/ClassButtons/SHAMAN");

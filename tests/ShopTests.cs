@@ -114,7 +114,7 @@ public class ShopTests
             g.Restart();
             Assert.True(g.Until(() => g.Shown("Canvas/Unlocked/UnlockedPotions")));
             g.Restart();
-            Assert.True(g.Until(() => g.Shown("Canvas/MainMenu") && GameManager.Instance.IsConnected()));
+            Assert.True(g.InMainMenu());
             Assert.False(g.Shown("Canvas/Unlocked"));
             g.Run("wait 0.1", "press Canvas/MainMenu/GameSelection/PlayButton/Play");
             Assert.True(g.Shown("Canvas/MainMenu/PotionChoice"));
