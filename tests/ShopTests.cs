@@ -104,22 +104,25 @@ public class ShopTests
     [Fact]
     public void UnlockedPotionsAreAnnouncedOnceChosenBeforeAMatchAndUsedUp()
     {
-        using (Game g = new Game())
+        using (Game g = new Game(s => s.MatchSeconds = 2))
         {
             g.Login();
             GameServer.Profile pr = Profile(g);
             g.Run("press Canvas/MainMenu/Shop", "press Canvas/ShopPanel/Potions/PotHp");
             Assert.True(g.Until(() => pr.PotHp == 1));
-            pr.UnlockedPotions = true; // the server stand-in unlocks potions nowhere itself: set on the profile
-            g.Restart();
-            Assert.True(g.Until(() => g.Shown("Canvas/Unlocked/UnlockedPotions")));
+            // the server stand-in unlocks potions after a first finished match: announced on the main menu after Collect
+            g.Run("press Canvas/ShopPanel/Close", "press Canvas/MainMenu/GameSelection/PlayButton/Play");
+            Assert.True(g.Until(() => g.Shown("Canvas/GameResultsMenu/CollectButton"), 15));
+            Assert.False(g.Shown("Canvas/Unlocked"));
+            g.Run("press Canvas/GameResultsMenu/CollectButton", "wait 0.5");
+            Assert.True(g.Shown("Canvas/Unlocked/UnlockedPotions"));
             g.Restart();
             Assert.True(g.InMainMenu());
             Assert.False(g.Shown("Canvas/Unlocked"));
             g.Run("wait 0.1", "press Canvas/MainMenu/GameSelection/PlayButton/Play");
             Assert.True(g.Shown("Canvas/MainMenu/PotionChoice"));
             g.Run("press Canvas/MainMenu/PotionChoice/PotHp", "press Canvas/MainMenu/PotionChoice/Confirm");
-            Assert.True(g.Until(() => g.Received("MATCH_REQUEST|") == 1));
+            Assert.True(g.Until(() => g.Received("MATCH_REQUEST|") == 2));
             Assert.Equal(1, g.Received("_WIZARD_010"));
             Assert.True(g.Until(() => pr.PotHp == 0));
         }

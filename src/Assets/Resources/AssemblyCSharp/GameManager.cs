@@ -2749,6 +2749,10 @@ public class GameManager : MonoBehaviour {
 
     public void ShowUnlockedPotions()
     {
+        // only on the main menu: not under a match's HUD (ClearStage shows the main menu for a moment) or its results
+        if (!MainMenu.gameObject.activeSelf || GameHUD.gameObject.activeSelf)
+            return;
+
         PlayerPrefs.SetInt("UnlockedPotionsShown", 1);
         PlayerPrefs.Save();
         UnlockedUI.gameObject.SetActive(false);
