@@ -70,15 +70,18 @@ public class ConnectionTests
     {
         using (Game g = new Game())
         {
-            g.Run("press Canvas/LoginMenu/Servers/Live", "press Canvas/LoginMenu/Servers/Local");
+            // a first start: the server shown selected is the one used
+            g.Run("wait 0.1");
             Assert.True(g.Shown("Canvas/LoginMenu/Servers/Local/Selected"));
             Assert.False(g.Shown("Canvas/LoginMenu/Servers/Live/Selected"));
-            g.Login();
-            Assert.True(g.Logged("GameClient connecting to localhost:"));
-            g.Restart();
-            Assert.True(g.Shown("Canvas/LoginMenu/Servers/Local/Selected"));
-            Assert.Equal(GameClient.Servers.Local, GameClient.Server);
             Assert.Equal("localhost", GameClient.GetServerHost());
+            g.Run("press Canvas/LoginMenu/Servers/Live");
+            Assert.False(g.Shown("Canvas/LoginMenu/Servers/Local/Selected"));
+            g.Login();
+            Assert.True(g.Logged("GameClient connecting to 127.0.0.1:"));
+            g.Restart();
+            Assert.Equal(GameClient.Servers.Live, GameClient.Server);
+            Assert.Equal("127.0.0.1", GameClient.GetServerHost());
         }
     }
 

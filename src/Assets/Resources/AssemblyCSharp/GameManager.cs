@@ -442,7 +442,7 @@ public class GameManager : MonoBehaviour {
 
         ChestOpenMenu.Chest3d.SetActive(false);
 
-        GameClient.Server = (GameClient.Servers)Enum.Parse(typeof(GameClient.Servers), PlayerPrefs.GetString("LastServerType", "Live"));
+        GameClient.Server = (GameClient.Servers)Enum.Parse(typeof(GameClient.Servers), PlayerPrefs.GetString("LastServerType", "Local"));
         SetNickname(Nickname);
         this.ShowMenu<UILoginMenu>();
         if (FirstLogin == true)
