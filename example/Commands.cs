@@ -18,7 +18,7 @@ namespace WowExample
     //   key K                 key K is pressed for one frame (a letter, a digit, or a KeyCode name)
     //   type PATH TEXT        the InputField at PATH gets TEXT
     //   wait SECONDS          the game runs that long in real time
-    //   show [PATH]           the active objects and texts under PATH (or the whole scene): the screen
+    //   show [PATH]           the active objects and texts under PATH (or the whole scene): the screen, with cameras and sounds
     //   quit
     public static class Commands
     {
@@ -230,7 +230,8 @@ namespace WowExample
             TickNow();
         }
 
-        // The screen: active objects under PATH, indented, with their texts, icons, bars, buttons ([press]) and heroes' state.
+        // The screen: active objects under PATH, indented, with their texts, icons, bars, buttons ([press]), heroes' state,
+        // cameras' positions and the clips playing (what is heard).
         public static string Show(string strPath)
         {
             StringBuilder sb = new StringBuilder();
@@ -275,6 +276,13 @@ namespace WowExample
             if (h != null)
                 sb.Append(string.Format(CultureInfo.InvariantCulture, " (hero {0} id {1} {2} hp {3}/{4} mp {5} at {6:0.0},{7:0.0})",
                     h.Nickname, h.HeroID, h.HeroClass, h.Hp, h.HpMax, h.Mp, t.position.x, t.position.z));
+            if (t.GetComponent<Camera>() != null)
+                sb.Append(string.Format(CultureInfo.InvariantCulture, " (camera at {0:0.0},{1:0.0},{2:0.0})", t.position.x, t.position.y, t.position.z));
+            foreach (AudioSource src in t.GetComponents<AudioSource>())
+            {
+                if (src.isPlaying)
+                    sb.Append(" (playing ").Append(src.clip.name).Append(src.mute ? " muted)" : ")");
+            }
             sb.Append('\n');
             for (int i = 0; i < t.childCount; i++)
                 Show(t.GetChild(i), iDepth + 1, sb);
