@@ -71,7 +71,9 @@ namespace WowExample
             Set(s_pLogin, "ConnectingStuff", connecting);
             // the class buttons call GameManager (wired once it exists, in BuildGameManager)
             GameObject servers = Go(s_pLogin.gameObject, "Servers");
-            foreach (GameClient.Servers s in System.Enum.GetValues(typeof(GameClient.Servers)))
+            // made (and so started) with the default button last: its Start marks the kept choice on every
+            // button, which the other buttons' own Start (Refresh(false)) would otherwise clear again
+            foreach (GameClient.Servers s in new[] { GameClient.Servers.Live, GameClient.Servers.Local })
             {
                 UIServerButton b = Add<UIServerButton>(servers, s.ToString());
                 Set(b, "ServerType", s);
@@ -329,6 +331,10 @@ namespace WowExample
             s_pUnlocked = Popup<UIUnlocked>("Unlocked");
             s_pUnlocked.UnlockedPotions = Go(s_pUnlocked.gameObject, "UnlockedPotions", false);
             s_pUnlocked.UnlockedSkills = Go(s_pUnlocked.gameObject, "UnlockedSkills", false);
+            // the skill announcement's parts: SetupGeneric fills them as it turns UnlockedSkills on
+            s_pUnlocked.Icon = Add<Image>(s_pUnlocked.UnlockedSkills, "Icon");
+            s_pUnlocked.TitleText = Add<Text>(s_pUnlocked.UnlockedSkills, "TitleText");
+            s_pUnlocked.DescText = Add<Text>(s_pUnlocked.UnlockedSkills, "DescText");
             Btn(s_pUnlocked.gameObject, "Close", s_pUnlocked, "OnCloseClick");
             Btn(s_pUnlocked.gameObject, "Dismiss", s_pUnlocked, "OnDismissClick");
 

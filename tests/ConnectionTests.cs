@@ -82,6 +82,10 @@ public class ConnectionTests
             g.Restart();
             Assert.Equal(GameClient.Servers.Live, GameClient.Server);
             Assert.Equal("127.0.0.1", GameClient.GetServerHost());
+            // and shown selected: the default button's Start, which marks the kept choice, runs last
+            g.Run("wait 0.1");
+            Assert.True(g.Find("Canvas/LoginMenu/Servers/Live/Selected").activeSelf);
+            Assert.False(g.Find("Canvas/LoginMenu/Servers/Local/Selected").activeSelf);
         }
     }
 

@@ -116,6 +116,7 @@ public class ShopTests
             Assert.False(g.Shown("Canvas/Unlocked"));
             g.Run("press Canvas/GameResultsMenu/CollectButton", "wait 0.5");
             Assert.True(g.Shown("Canvas/Unlocked/UnlockedPotions"));
+            Assert.DoesNotContain("Icon", g.Screen("Canvas/Unlocked"));
             g.Restart();
             Assert.True(g.InMainMenu());
             Assert.False(g.Shown("Canvas/Unlocked"));
