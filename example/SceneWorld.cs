@@ -244,7 +244,7 @@ namespace WowExample
             // "Blue/0".."Blue/4" and "Red/0".."Red/4" on the two sides for teams
             GameObject spawns = Go(s_pMap, "SpawnPositions");
             for (int i = 0; i < 10; i++)
-                At(Go(spawns, "" + i), 12f * Mathf.Cos(i * Mathf.PI / 3f), 0, 12f * Mathf.Sin(i * Mathf.PI / 3f));
+                At(Go(spawns, "" + i), 12f * Mathf.Cos(i * Mathf.PI / 5f), 0, 12f * Mathf.Sin(i * Mathf.PI / 5f));
             GameObject blue = Go(spawns, "Blue");
             GameObject red = Go(spawns, "Red");
             for (int i = 0; i < 5; i++)

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Class that handles all the actions and behaviours of an Hero (Players and Enemies)
@@ -687,7 +688,7 @@ public class Hero : MonoBehaviour
 	public string GetTeleportFuturePos()
 	{
 		Vector3 pos = HeroContainer.position + HeroContainer.forward * 8f;
-		string message = pos.x.ToString("F2") + "$" + pos.y.ToString("F2") + "$" + pos.z.ToString("F2");
+		string message = pos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + pos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + pos.z.ToString("F2", CultureInfo.InvariantCulture);
 		return message;
 	}
 	
@@ -1041,17 +1042,17 @@ public class Hero : MonoBehaviour
 		
 		Skill pSkill = Skill.GetSkill(eCastSkill);
 		
-		string fireballPos = 	gameObject.transform.position.x.ToString("F2") + "$" + 
-			gameObject.transform.position.y.ToString("F2") + "$" + 
-				gameObject.transform.position.z.ToString("F2");
+		string fireballPos = 	gameObject.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+			gameObject.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+				gameObject.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 		
 		string fireballDir = "0";
 		if(pSkill.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
 		{
 			Vector3 dir = (gameObject.transform.position - GameManager.Instance.GetSkillShotPosition()).normalized;
-			fireballDir = dir.x.ToString("F2") + "$" + 
-				dir.y.ToString("F2") + "$" + 
-					dir.z.ToString("F2");
+			fireballDir = dir.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+				dir.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+					dir.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
 		
 		// Send To Server
@@ -1090,23 +1091,23 @@ public class Hero : MonoBehaviour
 			return false;
 		}
 		
-		string fireballPos = 	gameObject.transform.position.x.ToString("F2") + "$" + 
-			gameObject.transform.position.y.ToString("F2") + "$" + 
-				gameObject.transform.position.z.ToString("F2");
+		string fireballPos = 	gameObject.transform.position.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+			gameObject.transform.position.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+				gameObject.transform.position.z.ToString("F2", CultureInfo.InvariantCulture);
 		
 		string fireballDir = "0";
 		if(kSkill.SkillshotType == Skill.SkillShotTypes.DirectionalRadial)
 		{
 			Vector3 dir = (gameObject.transform.position - GameManager.Instance.GetSkillShotPosition()).normalized;
-			fireballDir = dir.x.ToString("F2") + "$" + 
-				dir.y.ToString("F2") + "$" + 
-					dir.z.ToString("F2");
+			fireballDir = dir.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+				dir.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + 
+					dir.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
 		
 		if(kSkill.SkillshotType == Skill.SkillShotTypes.Circle)
 		{
 			Vector3 pSkillShotPos = GameManager.Instance.GetSkillShotPosition();
-			fireballPos =  pSkillShotPos.x.ToString("F2") + "$" +  pSkillShotPos.y.ToString("F2") + "$" + pSkillShotPos.z.ToString("F2");
+			fireballPos =  pSkillShotPos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" +  pSkillShotPos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + pSkillShotPos.z.ToString("F2", CultureInfo.InvariantCulture);
 		}
 		
 		// Send To Server
@@ -1454,9 +1455,9 @@ public class Hero : MonoBehaviour
 		{
 			string[] pos = skill_pos.Split('$');
 			
-			float x = float.Parse(pos[0]);
-			float y = float.Parse(pos[1]);
-			float z = float.Parse(pos[2]);
+			float x = float.Parse(pos[0], CultureInfo.InvariantCulture);
+			float y = float.Parse(pos[1], CultureInfo.InvariantCulture);
+			float z = float.Parse(pos[2], CultureInfo.InvariantCulture);
 			
 			castPos = new Vector3(x,y,z);
 		}
@@ -1466,9 +1467,9 @@ public class Hero : MonoBehaviour
 		{
 			string[] dir = skill_dir.Split('$');
 			
-			float x = float.Parse(dir[0]);
-			float y = float.Parse(dir[1]);
-			float z = float.Parse(dir[2]);
+			float x = float.Parse(dir[0], CultureInfo.InvariantCulture);
+			float y = float.Parse(dir[1], CultureInfo.InvariantCulture);
+			float z = float.Parse(dir[2], CultureInfo.InvariantCulture);
 			
 			castDir = new Vector3(x,y,z);
 			
@@ -2111,7 +2112,7 @@ public class Hero : MonoBehaviour
 			}
 			
 			Skill.SkillTypes eSkill = (Skill.SkillTypes)int.Parse(cooldown[0]);
-			float fCooldown = float.Parse(cooldown[1]);
+			float fCooldown = float.Parse(cooldown[1], CultureInfo.InvariantCulture);
 			
 			UISkillSlot kSlot = null;
 			m_kSkillSlots.TryGetValue(eSkill, out kSlot);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -49,8 +50,8 @@ public class MatchRuleTests : IDisposable
     [InlineData(GameManager.GameplayTypes.G1V1, ONE_V_ONE, "1 Player Blue/0,100000 Enemy Red/0")]
     [InlineData(GameManager.GameplayTypes.G3V3, "P$1$1$44$1$0|Al$100001$2$44$0$0|Foe$100002$0$66$2$0|",
                 "1 Player Blue/1,100001 FriendlyPlayer Blue/0,100002 Enemy Red/2")]
-    [InlineData(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|X$100001$0$-1$3$0|Y$100002$4$-1$5$0|",
-                "1 Player 0,100001 Enemy 3,100002 Enemy 5")]
+    [InlineData(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|X$100001$0$-1$6$0|Y$100002$4$-1$9$0|",
+                "1 Player 0,100001 Enemy 6,100002 Enemy 9")]
     public void TheUsersStringMakesHeroesWithTheirTeamsAtTheirStartPositions(GameManager.GameplayTypes eGameplay, string strUsers, string strExpected)
     {
         Start(eGameplay, strUsers);
@@ -61,6 +62,9 @@ public class MatchRuleTests : IDisposable
             Assert.Equal(e[1], h.PlayerType.ToString());
             Assert.True(Vector3.Distance(g.Find(SPAWNS + e[2]).transform.position, h.transform.position) < 0.01f, e[0] + " not at " + e[2]);
         }
+        // no two heroes on one spot: the free-for-all's ten points all differ
+        Vector3[] kAt = kExpected.Select(x => GameManager.Instance.GetHero(int.Parse(x.Split(' ')[0])).transform.position).ToArray();
+        Assert.All(kAt, a => Assert.Single(kAt, b => Vector3.Distance(a, b) < 1));
         Assert.Equal(kExpected.Count(x => x.Contains("Friendly")), GameManager.Instance.GameHUD.AllyLabels.Count(l => l.gameObject.activeSelf));
         Assert.Equal(kExpected.Count(x => x.Contains("Enemy")), GameManager.Instance.GameHUD.EnemyLabels.Count(l => l.gameObject.activeSelf));
     }
@@ -104,12 +108,12 @@ public class MatchRuleTests : IDisposable
 
     [Theory]
     [InlineData("1 near", true, null)]
-    [InlineData("3 far", false, "TooFarFeedback")]
+    [InlineData("5 far", false, "TooFarFeedback")]
     [InlineData("1 cooldown", false, null)]
     [InlineData("1 frozen", false, "CannotCastObject")]
     public void ASkillOutOfRangeOnCooldownOrUnderControlIsNotCast(string strCase, bool bCast, string strFeedback)
     {
-        // free-for-all spawns on a circle of 12: the bot at 1 stands 12 away (in range 20), at 3 24 away
+        // free-for-all spawns on a circle of 12: the bot at 1 stands 7.4 away (in range 20), at 5 24 away
         string strPos = strCase.Split(' ')[0];
         Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|Bot$100001$0$-1$" + strPos + "$0|");
         Vector3 kBot = g.Find(SPAWNS + strPos).transform.position;
@@ -124,5 +128,62 @@ public class MatchRuleTests : IDisposable
         Assert.Equal(bCast, g.Until(() => g.Received("1 START_CAST|1_100001_" + (int)Skill.SkillTypes.ICE_LANCE + "_") > 0, 1));
         if (strFeedback != null)
             Assert.True(g.Shown("Canvas/HUD/SkillSlots/SkillSlot_2/" + strFeedback));
+    }
+
+    [Fact]
+    public void TheGlobalCooldownLastsItsWholeTimeWhileEverySlotShowsIt()
+    {
+        Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|Bot$100001$0$-1$1$0|");
+        GameManager.GLOBAL_COOLDOWN = 1.0f;
+        g.Run("click 9.7 7.05", "press Canvas/HUD/SkillSlots/SkillSlot_2", "wait 0.6");
+        Assert.True(UISkillSlot.IsInGlobalCD(), "the global cooldown ended early");
+        Assert.True(g.Until(() => !UISkillSlot.IsInGlobalCD(), 2));
+    }
+
+    [Fact]
+    public void AnAutoTargetingSkillTurnsFromADeadTargetToTheClosestLiveEnemy()
+    {
+        // the two bots at 1 and 9 stand 7.4 away, inside the auto-target range of 10
+        Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|A$100001$0$-1$1$0|B$100002$0$-1$9$0|");
+        g.Run("click 9.7 7.05");
+        Assert.Equal(100001, Player.GetTarget().HeroID);
+        Hand(MsgTypes.STATUS_UPDATE, "100001_00000000_00000_0_110_10_3_0_0");
+        g.Run("press Canvas/HUD/SkillSlots/SkillSlot_2");
+        Assert.Equal(100002, Player.GetTarget().HeroID);
+        Assert.True(g.Until(() => g.Received("1 START_CAST|1_100002_" + (int)Skill.SkillTypes.ICE_LANCE + "_") > 0, 1));
+    }
+
+    [Fact]
+    public void PositionsGoAndComeInTheInvariantCultureWhateverTheLocale()
+    {
+        CultureInfo pCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("it-IT");
+        try
+        {
+            Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|Bot$100001$0$-1$1$0|");
+            g.Run("click 9.7 7.05", "press Canvas/HUD/SkillSlots/SkillSlot_2");
+            Assert.True(g.Until(() => g.Received("1 START_CAST|1_100001_" + (int)Skill.SkillTypes.ICE_LANCE + "_12.00$0.00$0.00_") > 0, 1));
+            g.Run("click 6 -3");
+            Assert.True(g.Until(() => g.Received("1 MOVE|1_12.00_0.00_") > 0, 1));
+            // another client's frost nova at 2.5,-3 and its move there
+            Hand(MsgTypes.END_CAST, "100001_100001_1_" + (int)Skill.SkillTypes.FROST_NOVA + "_2.50$0.00$-3.00_0_10_-1_0");
+            Assert.Equal(new Vector3(2.5f, 0, -3), g.Find("FrostNova_*").transform.position);
+            Hand(MsgTypes.MOVE, "100001_2.50_-3.00_0");
+            Assert.True(Vector3.Distance(new Vector3(2.5f, 0, -3), GameManager.Instance.GetHero(100001).transform.position) < 0.01f);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = pCulture;
+        }
+    }
+
+    [Fact]
+    public void AThunderboltGoesOutOnReachingItsTarget()
+    {
+        Start(GameManager.GameplayTypes.G1V1, ONE_V_ONE);
+        Hand(MsgTypes.SKILL_HIT, "100000_100000_1_5_" + (int)Skill.SkillTypes.THUNDERBOLT + "_0_0_1000");
+        Assert.True(EffectShown("Thunderbolt"));
+        g.Run("wait 0.6");
+        Assert.False(EffectShown("Thunderbolt"), "the bolt hovers over its target");
     }
 }

@@ -161,8 +161,8 @@ public partial class GameServer
     {
         if (eTeam == Hero.PlayerTeams.None)
         {
-            x = 12 * (float)Math.Cos(iPos * Math.PI / 3);
-            z = 12 * (float)Math.Sin(iPos * Math.PI / 3);
+            x = 12 * (float)Math.Cos(iPos * Math.PI / 5);
+            z = 12 * (float)Math.Sin(iPos * Math.PI / 5);
             return;
         }
         x = eTeam == Hero.PlayerTeams.Blue ? -12 : 12;

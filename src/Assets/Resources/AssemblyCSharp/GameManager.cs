@@ -1902,8 +1902,8 @@ public class GameManager : MonoBehaviour {
         if (m_pClient == null)
             return;
 
-        string x = kPos.x.ToString("F2");
-        string y = kPos.z.ToString("F2"); 
+        string x = kPos.x.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        string y = kPos.z.ToString("F2", System.Globalization.CultureInfo.InvariantCulture); 
 
 
         string gp = m_pClient.ID + "_";
@@ -1923,8 +1923,8 @@ public class GameManager : MonoBehaviour {
         if (id == m_pClient.ID)
             return;// not implemented for player
 
-        float x = float.Parse(kData.GetField(1));
-        float y = float.Parse(kData.GetField(2));
+        float x = kData.GetFloat(1);
+        float y = kData.GetFloat(2);
         float backPing = kData.GetInt(3);
 
         Hero pHero = GetHero(id);
@@ -1981,7 +1981,8 @@ public class GameManager : MonoBehaviour {
         UpdateInput();
     
 
-        if(m_pClient != null)
+        // only while connected, so that a lasting condition disconnects once, not every frame
+        if (IsConnected())
         {
             if (m_pClient.RTT > MAX_LAG_AMOUNT)
             {

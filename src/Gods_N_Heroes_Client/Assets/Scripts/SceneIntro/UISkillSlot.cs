@@ -65,6 +65,9 @@ public class UISkillSlot : MonoBehaviour
 
     static private float m_fGlobalCDTimer = -1.0f;
 
+    // the frame the shared global cooldown timer was last counted down in: once a frame, not once a slot
+    static private int m_iGlobalCDFrame = -1;
+
 
     private float m_fTriggeredCooldown = -1.0f;
 
@@ -263,8 +266,9 @@ public class UISkillSlot : MonoBehaviour
 
         if (GLOBAL_CD > 0)
         {
-            if (m_fGlobalCDTimer > 0)
+            if (m_fGlobalCDTimer > 0 && m_iGlobalCDFrame != Time.frameCount)
             {
+                m_iGlobalCDFrame = Time.frameCount;
                 m_fGlobalCDTimer -= Time.deltaTime;
             }
 
@@ -554,7 +558,7 @@ public class UISkillSlot : MonoBehaviour
             pCurrentTargethero = null;
         }
 
-        bool bUsingPreviousTarget = pCurrentTargethero != null;
+        bool bUsingPreviousTarget = pCurrentTargethero != null && !pCurrentTargethero.IsDead();
 
         // check if we need to auto target
         if (pCurrentTargethero == null || pCurrentTargethero.IsDead())

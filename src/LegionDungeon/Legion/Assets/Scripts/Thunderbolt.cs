@@ -17,7 +17,7 @@ public class Thunderbolt : MonoBehaviour
             gameObject.SetActive(false);
             return;
         }
-        if (Vector3.Distance(transform.position, m_pTarget.transform.position) < 0.1f)
+        if (Vector3.Distance(transform.position, m_pTarget.transform.position + Vector3.up * 1.0f) < 0.1f)
         {
             gameObject.SetActive(false);
             return;
