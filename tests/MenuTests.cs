@@ -185,6 +185,10 @@ public class MenuTests
             Directory.CreateDirectory(g.PrefsFolder);
             string strGot = null;
             Action<string> pGot = s => strGot = s;
+            // a failed fetch is neither delivered nor cached
+            GameManager.Instance.DownloadFile(new Uri(strFile).AbsoluteUri, pGot, 1);
+            g.Run("wait 0.5");
+            Assert.Null(strGot);
             File.WriteAllText(strFile, "first");
             GameManager.Instance.DownloadFile(new Uri(strFile).AbsoluteUri, pGot, 1);
             Assert.True(g.Until(() => strGot == "first", 5));

@@ -55,5 +55,8 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !isDone; } }
 
         public string text { get { return m_kTask.IsCompletedSuccessfully ? m_kTask.Result : string.Empty; } }
+
+        // null when the fetch succeeded (or is not done), else why it failed
+        public string error { get { return m_kTask.IsFaulted ? m_kTask.Exception.InnerException.Message : null; } }
     }
 }

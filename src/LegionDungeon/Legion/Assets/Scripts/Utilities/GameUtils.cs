@@ -106,6 +106,11 @@ public static class GameUtils
         Debug.Log("Downloading from url ... " + url);
         WWW www = new WWW(url);
         yield return www;
+        // a failed download is neither delivered nor cached, so a later call fetches it again
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            yield break;
+        }
         OnComplete(www.text);
         Debug.Log("Finished Downloading from url : " + url);
         System.IO.File.WriteAllText(Application.persistentDataPath + "/ " + strFilename, www.text);
@@ -186,7 +191,7 @@ public static class GameUtils
     {
         for (int i = array.Length - 1; i > 0; --i)
         {
-            int r = UnityEngine.Random.Range(0, i);
+            int r = UnityEngine.Random.Range(0, i + 1);
             var tmp = array[i];
             array[i] = array[r];
             array[r] = tmp;
@@ -201,7 +206,7 @@ public static class GameUtils
         int n = list.Count;
         for (int i = n - 1; i > 0; --i)
         {
-            int r = UnityEngine.Random.Range(0, i);
+            int r = UnityEngine.Random.Range(0, i + 1);
             var tmp = list[i];
             list[i] = list[r];
             list[r] = tmp;
