@@ -60,6 +60,8 @@ public class AudioManager : MonoBehaviour
 
     private bool m_bMusicDelayed;
 
+    private bool m_bMusicPlayingOnPause;
+
     private string m_strLastMusic = string.Empty;
 
     public virtual void Initialize()
@@ -242,6 +244,7 @@ public class AudioManager : MonoBehaviour
 
         if (m_pMusic != null)
         {
+            m_bFadeMusic = false;
             m_bFadeInMusic = true;
             m_fFadeEndTime = fDuration;
             m_fFadeInStartTime = Time.time;
@@ -584,6 +587,7 @@ public class AudioManager : MonoBehaviour
         m_pMusic.mute = true;
 
         m_fLastMusicOffset = m_pMusic.time;
+        m_bMusicPlayingOnPause = m_pMusic.isPlaying;
 
         AudioListener.volume = 0.0f;
     }
@@ -635,19 +639,20 @@ public class AudioManager : MonoBehaviour
         {
             m_pMusic.mute = false;
             m_pMusic.time = m_fLastMusicOffset;
-            m_pMusic.Play();
+            if (m_bMusicPlayingOnPause)
+                m_pMusic.Play();
         }
 
         AudioListener.volume = 1.0f;
 
-        // Enable all world ambient sounds
+        // Enable all world ambient sounds, if sounds are enabled
         WorldAmbientSound[] worldAmbForRes = FindObjectsOfType<WorldAmbientSound>();
 
         int rLen = worldAmbForRes.Length;
 
         for (int i = 0; i < rLen; i++)
         {
-            worldAmbForRes[i].gameObject.GetComponent<AudioSource>().mute = false;
+            worldAmbForRes[i].gameObject.GetComponent<AudioSource>().mute = !SoundsEnabled;
         }
     }
 

@@ -10,6 +10,10 @@ public class UIDisableParticlesOnPanelOpen : MonoBehaviour {
         particles = GetComponent<ParticleSystem>();
     }
 
+    void OnDestroy() {
+        m_kInstances.Remove(transform.GetInstanceID());
+    }
+
     public static void OnPanelOpen() {
         foreach(KeyValuePair<int, UIDisableParticlesOnPanelOpen> kvp in m_kInstances) {
             kvp.Value.particles.Clear();

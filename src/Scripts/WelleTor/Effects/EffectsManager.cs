@@ -117,7 +117,7 @@ public class EffectsManager : MonoBehaviour
                 continue;
             }
 
-            string name = obj.name.Split('_')[0];
+            string name = GameUtils.GetSubstringBeforeLastOcurrenceOf(obj.name, "_");
 
             if (!EffectsMap.ContainsKey(name))
             {
