@@ -458,7 +458,7 @@ public class Hero : MonoBehaviour
 			GameObject.Destroy(m_pCurrentClassModel);
 		}
 		ClassData pClassData = GameManager.Instance.GetClassData(HeroClass);
-		m_pCurrentClassModel = Instantiate(pClassData.ClassModel, HeroContainer) as GameObject;
+		m_pCurrentClassModel = Instantiate(pClassData.ClassModel, HeroContainer);
 		m_pCurrentClassModel.transform.localPosition = Vector3.zero;
 		m_pCurrentClassModel.transform.localRotation = Quaternion.Euler(Vector3.zero);
 
@@ -467,7 +467,7 @@ public class Hero : MonoBehaviour
         if (!string.IsNullOrEmpty(pClassData.RightParticlesJointName))
         {
             Transform boneTran = GameUtils.FindChildRecursive(m_pCurrentClassModel.transform, pClassData.RightParticlesJointName);
-            CastParticlesR = (Instantiate(GameManager.Instance.CastParticlesPrefab, boneTran) as GameObject).transform;
+            CastParticlesR = Instantiate(GameManager.Instance.CastParticlesPrefab, boneTran).transform;
             CastParticlesR.transform.localPosition = Vector3.zero;
             CastParticlesR.transform.localRotation = Quaternion.Euler(Vector3.zero);
             GameUtils.DeactivateChildren(CastParticlesR);
@@ -475,7 +475,7 @@ public class Hero : MonoBehaviour
         if (!string.IsNullOrEmpty(pClassData.LeftParticlesJointName))
         {
             Transform boneTran = GameUtils.FindChildRecursive(m_pCurrentClassModel.transform, pClassData.LeftParticlesJointName);
-            CastParticlesL = (Instantiate(GameManager.Instance.CastParticlesPrefab, boneTran) as GameObject).transform;
+            CastParticlesL = Instantiate(GameManager.Instance.CastParticlesPrefab, boneTran).transform;
             CastParticlesL.transform.localPosition = Vector3.zero;
             CastParticlesL.transform.localRotation = Quaternion.Euler(Vector3.zero);
             GameUtils.DeactivateChildren(CastParticlesL);
@@ -540,8 +540,8 @@ public class Hero : MonoBehaviour
 		HeroClasses eClass = (HeroClasses)kServerData.GetInt(2);
 		SetupClass(eClass);
 		
-		int id = (int)kServerData.GetInt(0);
-		string strNickname = (string)kServerData.GetField(1);
+		int id = kServerData.GetInt(0);
+		string strNickname = kServerData.GetField(1);
 		
 		UIDebug.Log("InitializePlayer ===> "+id + " nickname = "+ strNickname);
 		
@@ -688,8 +688,7 @@ public class Hero : MonoBehaviour
 	public string GetTeleportFuturePos()
 	{
 		Vector3 pos = HeroContainer.position + HeroContainer.forward * 8f;
-		string message = pos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + pos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + pos.z.ToString("F2", CultureInfo.InvariantCulture);
-		return message;
+		return pos.x.ToString("F2", CultureInfo.InvariantCulture) + "$" + pos.y.ToString("F2", CultureInfo.InvariantCulture) + "$" + pos.z.ToString("F2", CultureInfo.InvariantCulture);
 	}
 	
 	public void Teleport(float x, float y, float z)
@@ -1170,7 +1169,7 @@ public class Hero : MonoBehaviour
 		int damage = kData.GetInt(3);
 		Skill.SkillTypes eAttackType = (Skill.SkillTypes)(kData.GetInt(4));
 		int absorbeddamage = kData.GetInt(5);
-		string strBools = (string)kData.GetField(7);
+		string strBools = kData.GetField(7);
 		UnityEngine.Debug.Log("strBools = " + strBools);
 		
 		bool m_bConsiderCritical = strBools[0] == '1';
@@ -1853,7 +1852,7 @@ public class Hero : MonoBehaviour
 	{
 		if(m_iHpMax > 0)
 		{
-			HeroBar.HpBar.fillAmount = (float)((float)m_iHp / (float)m_iHpMax);
+			HeroBar.HpBar.fillAmount = (float)m_iHp / (float)m_iHpMax;
 		}
 		
 		if (PlayerType == PlayerTypes.Player)
@@ -2348,8 +2347,8 @@ public class Hero : MonoBehaviour
 		// Whenever the hero moves, 
 		// if the destination is far enough
 		// stop casting
-		float td = (PlayerType == PlayerTypes.Player) ? 0.3f : 1.5f;
-		if(distance > td)
+		float stopCastDistance = (PlayerType == PlayerTypes.Player) ? 0.3f : 1.5f;
+		if(distance > stopCastDistance)
 		{
 			StopCasting();
 		}
@@ -2439,12 +2438,12 @@ public class Hero : MonoBehaviour
 		
 		float distance = Vector3.Distance(transform.position,  m_kDestination);
 		
-		float ssss = 0.08f;
+		float arriveDistance = 0.08f;
 		if(PlayerType != PlayerTypes.Player)
 		{
-			ssss = 0.18f;
+			arriveDistance = 0.18f;
 		}
-		if(distance < ssss)
+		if(distance < arriveDistance)
 		{
 			StopMoving(false);
 		}
@@ -2455,19 +2454,19 @@ public class Hero : MonoBehaviour
 		
 		if(PlayerType != PlayerTypes.Player)
 		{
-			float dist_after_rtt = distance / MoveSpeed;
+			float time_to_dest = distance / MoveSpeed;
 	
 			// only compensated if more than 60ms of ping
-			if(otherHeroRTT > 60f && dist_after_rtt > rttInSecs)
+			if(otherHeroRTT > 60f && time_to_dest > rttInSecs)
 			{
-				float niw_dist_after_rtt = dist_after_rtt - rttInSecs;
-				speed = distance / niw_dist_after_rtt;
+				float time_to_dest_after_rtt = time_to_dest - rttInSecs;
+				speed = distance / time_to_dest_after_rtt;
 				speed = Mathf.Clamp(speed, MoveSpeed, MoveSpeed * 1.25f);
 			}
 		}
 		else
 		{
-			float dist_after_rtt = distance / MoveSpeed;
+			float time_to_dest = distance / MoveSpeed;
 		
 			if(GameManager.Instance.GetRTT() > 30f)
 			{
@@ -2498,8 +2497,8 @@ public class Hero : MonoBehaviour
 		if(speed < 0) speed = MoveSpeed;
 		if(m_kDestination != transform.position)
 		{
-			float td = (PlayerType == PlayerTypes.Player) ? 0.1f : 0.06f;
-			if(Vector3.Distance(m_kDestination, transform.position) > td)
+			float runDistance = (PlayerType == PlayerTypes.Player) ? 0.1f : 0.06f;
+			if(Vector3.Distance(m_kDestination, transform.position) > runDistance)
 			{
 				Anim.SetBool("running", true);
 				SheepAnim.Play("Run");
@@ -2574,10 +2573,7 @@ public class Hero : MonoBehaviour
 	
 	private void UpdateAnimSpeed()
 	{
-		float speed = MoveSpeed;
-		 
-		float normSpeed = 0.6f + speed * 0.15f;
-		Anim.speed = normSpeed;
+		Anim.speed = 0.6f + MoveSpeed * 0.15f;
 	}
 	
 	public void SetTargeted(bool bValue)
