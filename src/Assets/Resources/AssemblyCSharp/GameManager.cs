@@ -120,14 +120,12 @@ public class GameManager : MonoBehaviour {
 
     private T GetUI<T>() where T : MonoBehaviour
     {
-        System.Type type = typeof(T);
-        return m_kInterfaces[type].GetComponent<T>();
+        return m_kInterfaces[typeof(T)].GetComponent<T>();
     }
 
     private UIObject GetUIObject<T>() where T : MonoBehaviour
     {
-        System.Type type = typeof(T);
-        return m_kInterfaces[type];
+        return m_kInterfaces[typeof(T)];
     }
 
 
@@ -298,7 +296,7 @@ public class GameManager : MonoBehaviour {
             UDID = "Test" + UnityEngine.Random.Range(0, 99999999);
 
         Instance = this;
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         PlayerData.Initialize();
         LoadSkills();
         LoadClassDatas();
@@ -1079,9 +1077,9 @@ public class GameManager : MonoBehaviour {
     public void SendSkillHit(Skill.SkillTypes eSkill, Hero pTarget)
     {
 
-        string gp = m_pClient.ID + "_" + m_pClient.ID + "_" + pTarget.HeroID + "_" + (int)eSkill;
+        string strData = m_pClient.ID + "_" + m_pClient.ID + "_" + pTarget.HeroID + "_" + (int)eSkill;
 
-        MsgPacket p = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.SKILL_HIT, gp);
+        MsgPacket p = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.SKILL_HIT, strData);
         m_pClient.SendToServer(p);
 
         UIDebug.Log("sending skill hit " + eSkill + " target = " + pTarget.name + " target id = " + pTarget.HeroID);
@@ -1200,8 +1198,8 @@ public class GameManager : MonoBehaviour {
         }
 
 
-        string gp = m_pClient.ID + "_" + iTargetID + "_" + (int)eSpell + "_" + skill_pos + "_" + skill_dir;
-        MsgPacket p = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.START_CAST, gp);
+        string strData = m_pClient.ID + "_" + iTargetID + "_" + (int)eSpell + "_" + skill_pos + "_" + skill_dir;
+        MsgPacket p = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.START_CAST, strData);
 
         m_pClient.SendToServer(p);
     }
@@ -1263,7 +1261,7 @@ public class GameManager : MonoBehaviour {
         Skill.SkillTypes eSpell = (Skill.SkillTypes)kData.GetInt(3);
         string spellpos = kData.GetField(4);
         string spelldir = kData.GetField(5); 
-        int casterHP = kData.GetInt(6);
+        int casterMp = kData.GetInt(6);
         int targetid = kData.GetInt(7);
         bool heroEnded_requireTarget = kData.GetBool(8);
 
@@ -1287,7 +1285,7 @@ public class GameManager : MonoBehaviour {
             UIDebug.Log("Player end cast spell -> " + eSpell + " require_target = " +heroEnded_requireTarget + " id target = " + targetid);
             ThePlayer.CastSkill(eSpell, pTargetHero,heroEnded_requireTarget, spellpos,spelldir);
             ThePlayer.StopCasting();
-            ThePlayer.UpdateMp(casterHP);
+            ThePlayer.UpdateMp(casterMp);
         }
         else
         {
@@ -1906,14 +1904,14 @@ public class GameManager : MonoBehaviour {
         string y = kPos.z.ToString("F2", System.Globalization.CultureInfo.InvariantCulture); 
 
 
-        string gp = m_pClient.ID + "_";
-        gp += x + "_";
-        gp += y + "_";
+        string strData = m_pClient.ID + "_";
+        strData += x + "_";
+        strData += y + "_";
 
-        gp += m_pClient.RTT;
+        strData += m_pClient.RTT;
 
 
-        MsgPacket p = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.MOVE, gp);
+        MsgPacket p = new MsgPacket(MsgPacket.MsgTypeInfo.MsgTypes.MOVE, strData);
         m_pClient.SendToServer(p);
     }
 
