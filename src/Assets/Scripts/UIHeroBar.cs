@@ -38,12 +38,11 @@ public class UIHeroBar : MonoBehaviour
 
 	public void SetName(Hero pHero)
 	{
-		string temp = pHero.Nickname;
-		var tempparts = System.Text.RegularExpressions.Regex.Replace(temp, @"[\d-]", string.Empty);
-		tempparts = tempparts.ToLower();
-		if (tempparts.Length > 0)
-			tempparts = (tempparts[0] + string.Empty).ToUpper() + tempparts.Substring(1, tempparts.Length - 1);
-		NameText.text = tempparts.Trim();
+		var strName = System.Text.RegularExpressions.Regex.Replace(pHero.Nickname, @"[\d-]", string.Empty);
+		strName = strName.ToLower();
+		if (strName.Length > 0)
+			strName = (strName[0] + string.Empty).ToUpper() + strName.Substring(1, strName.Length - 1);
+		NameText.text = strName.Trim();
 
 	}
 

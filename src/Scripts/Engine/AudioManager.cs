@@ -31,7 +31,7 @@ public class AudioManager : MonoBehaviour
 
     private Stack<AudioSource> m_aAmbients;
 
-    private List<AudioSource> m_kDelayedSoundsList;
+    private List<AudioSource> m_kFadingSoundsList;
 
     private List<AudioSource> m_k3DSoundsList;
 
@@ -42,7 +42,7 @@ public class AudioManager : MonoBehaviour
     private float m_fFadeStartTime;
 
     private float m_fFadeInStartTime;
-    private float m_fFadeEndTime;
+    private float m_fFadeDuration;
 
     private float m_fFadeStartVolume;
 
@@ -97,7 +97,7 @@ public class AudioManager : MonoBehaviour
         #endregion
 
         m_aAmbients = new Stack<AudioSource>();
-        m_kDelayedSoundsList = new List<AudioSource>();
+        m_kFadingSoundsList = new List<AudioSource>();
 
         m_aSources = new AudioSource[AUDIO_SOURCES];
 
@@ -227,12 +227,12 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    public virtual void FadeOutMusic(float fFadeEndTime)
+    public virtual void FadeOutMusic(float fDuration)
     {
         if (m_pMusic != null)
         {
             m_bFadeMusic = true;
-            m_fFadeEndTime = fFadeEndTime;
+            m_fFadeDuration = fDuration;
             m_fFadeStartTime = Time.time;
             m_fFadeStartVolume = m_pMusic.volume;
         }
@@ -246,7 +246,7 @@ public class AudioManager : MonoBehaviour
         {
             m_bFadeMusic = false;
             m_bFadeInMusic = true;
-            m_fFadeEndTime = fDuration;
+            m_fFadeDuration = fDuration;
             m_fFadeInStartTime = Time.time;
             m_fFadeEndVolume = fEndVolume;
             m_pMusic.volume = 0.0f;
@@ -334,7 +334,7 @@ public class AudioManager : MonoBehaviour
     {
         AudioSource source = PlaySoundInternal(strSoundName, 1f, false, false, 0f);
         if (source != null)
-            m_kDelayedSoundsList.Add(source);
+            m_kFadingSoundsList.Add(source);
     }
 
     public virtual void PlaySoundDelayed(string strSoundName, float fDelay)
@@ -412,32 +412,32 @@ public class AudioManager : MonoBehaviour
 
     public virtual void PlaySoundRangeMinMax(string strSoundName, int iRange)
     {
-        PlaySoundInternal(strSoundName + Mathf.RoundToInt(Random.Range(0, iRange)), 1f, false, false, 0f);
+        PlaySoundInternal(strSoundName + Random.Range(0, iRange), 1f, false, false, 0f);
     }
 
     public virtual void PlaySoundRangeMinMax(string strSoundName, int iRange, float fVolume)
     {
-        PlaySoundInternal(strSoundName + Mathf.RoundToInt(Random.Range(0, iRange)), fVolume, false, false, 0f);
+        PlaySoundInternal(strSoundName + Random.Range(0, iRange), fVolume, false, false, 0f);
     }
 
     public virtual void PlaySoundRangeMinMaxWithPitch(string strSoundName, int iRangeMin, int iRangeMax, float fVolume, float fPitch)
     {
-        PlaySoundInternal(strSoundName + Mathf.RoundToInt(Random.Range(iRangeMin, iRangeMax)), fVolume, false, false, 0f, 0f, false, fPitch);
+        PlaySoundInternal(strSoundName + Random.Range(iRangeMin, iRangeMax), fVolume, false, false, 0f, 0f, false, fPitch);
     }
 
     public virtual void PlaySoundRangeMinMax(string strSoundName, int iRange, float fVolume, bool bLooping)
     {
-        PlaySoundInternal(strSoundName + Mathf.RoundToInt(Random.Range(0, iRange)), fVolume, bLooping, false, 0f);
+        PlaySoundInternal(strSoundName + Random.Range(0, iRange), fVolume, bLooping, false, 0f);
     }
 
     public virtual void PlaySoundRangeMinMax(string strSoundName, int iRange, float fVolume, bool bLooping, bool bPlayOnAwake)
     {
-        PlaySoundInternal(strSoundName + Mathf.RoundToInt(Random.Range(0, iRange)), fVolume, bLooping, bPlayOnAwake, 0f);
+        PlaySoundInternal(strSoundName + Random.Range(0, iRange), fVolume, bLooping, bPlayOnAwake, 0f);
     }
 
     public virtual void PlaySoundRangeMinMax(string strSoundName, int iRange, float fVolume, bool bLooping, bool bPlayOnAwake, float fPan)
     {
-        PlaySoundInternal(strSoundName + Mathf.RoundToInt(Random.Range(0, iRange)), fVolume, bLooping, bPlayOnAwake, 0f, fPan);
+        PlaySoundInternal(strSoundName + Random.Range(0, iRange), fVolume, bLooping, bPlayOnAwake, 0f, fPan);
     }
 
     public AudioClip GetAudioClip(string strSoundName)
@@ -666,7 +666,7 @@ public class AudioManager : MonoBehaviour
         {
             if (m_bFadeMusic && m_pMusic != null)
             {
-                float fFadeAmount = 1.0f - Mathf.Clamp01((Time.time - m_fFadeStartTime) / m_fFadeEndTime);
+                float fFadeAmount = 1.0f - Mathf.Clamp01((Time.time - m_fFadeStartTime) / m_fFadeDuration);
 
                 m_pMusic.volume = fFadeAmount * m_fFadeStartVolume;
 
@@ -683,7 +683,7 @@ public class AudioManager : MonoBehaviour
 
             if (m_bFadeInMusic && m_pMusic != null)
             {
-                float fFadeAmount = Mathf.Clamp01((Time.time - m_fFadeInStartTime) / m_fFadeEndTime);
+                float fFadeAmount = Mathf.Clamp01((Time.time - m_fFadeInStartTime) / m_fFadeDuration);
 
                 m_pMusic.volume = fFadeAmount;
 
@@ -705,22 +705,22 @@ public class AudioManager : MonoBehaviour
 
         if (SoundsEnabled)
         {
-            if (m_kDelayedSoundsList != null)
+            if (m_kFadingSoundsList != null)
             {
-                int rCount = m_kDelayedSoundsList.Count;
+                int rCount = m_kFadingSoundsList.Count;
 
                 if (rCount > 0)
                 {
                     for (int a = 0; a < rCount; a++)
                     {
-                        AudioSource source = m_kDelayedSoundsList[a];
+                        AudioSource source = m_kFadingSoundsList[a];
 
                         source.volume -= 0.005f;
 
                         if (source.volume <= 0)
                         {
                             source.Stop();
-                            m_kDelayedSoundsList.RemoveAt(a);
+                            m_kFadingSoundsList.RemoveAt(a);
 
                             rCount--;
                         }

@@ -171,7 +171,7 @@ public class UIGameHUD : MonoBehaviour {
       HideTarget();
       return;
     }
-    hidn = false;
+    m_bTargetHidden = false;
     TargetObject.SetActive(true);
 
     m_pCurrentTarget = pTarget;
@@ -195,10 +195,10 @@ public class UIGameHUD : MonoBehaviour {
     }
   }
 
-  bool hidn = false;
+  bool m_bTargetHidden = false;
   void UpdateCurrentTarget() {
-    if (m_pCurrentTarget == null && !hidn) {
-      hidn = true;
+    if (m_pCurrentTarget == null && !m_bTargetHidden) {
+      m_bTargetHidden = true;
       HideTarget();
       return;
     }

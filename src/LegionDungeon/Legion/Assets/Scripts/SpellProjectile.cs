@@ -155,45 +155,45 @@ public class SpellProjectile : MonoBehaviour
             float fCheckSpeed = SpellSpeed;
             float dist = Vector3.Distance(transform.position, m_kDestination);
 
-            float spellTime = SpellSpeed;
+            float speed = SpellSpeed;
 
             float fRTT = GameManager.Instance.GetRTT()/1000f;
 
             if (m_pCaster.PlayerType != Hero.PlayerTypes.Player)
             {
-                float time = dist / spellTime;
+                float time = dist / speed;
                 if (m_pTarget.otherHeroRTT > 200 && time > fRTT)
                 {
                     float new_time = time - fRTT;
-                    spellTime = dist / new_time;
-                    spellTime = Mathf.Clamp(spellTime, SpellSpeed, SpellSpeed * 1.15f);
+                    speed = dist / new_time;
+                    speed = Mathf.Clamp(speed, SpellSpeed, SpellSpeed * 1.15f);
                 }
             }
             else
             {
-                float time = dist / spellTime;
+                float time = dist / speed;
                 {
                     if (GameManager.Instance.GetRTT() > 30)
                     {
-                        float rrt = GameManager.Instance.GetRTT();
-                        float min_rrt = 20;
-                        float max_rrt = 150;
-                        float max_speed = 0.15f;
+                        float rtt = GameManager.Instance.GetRTT();
+                        float min_rtt = 20;
+                        float max_rtt = 150;
+                        float max_slowdown = 0.15f;
 
-                        float factor = (rrt - min_rrt) / (max_rrt - min_rrt);
-                        if (rrt > min_rrt && rrt < max_rrt)
+                        float factor = (rtt - min_rtt) / (max_rtt - min_rtt);
+                        if (rtt > min_rtt && rtt < max_rtt)
                         {
-                            spellTime = SpellSpeed - SpellSpeed * max_speed * factor;
+                            speed = SpellSpeed - SpellSpeed * max_slowdown * factor;
                         }
-                        if (rrt >= max_rrt)
+                        if (rtt >= max_rtt)
                         {
-                            spellTime = SpellSpeed - SpellSpeed * max_speed;
+                            speed = SpellSpeed - SpellSpeed * max_slowdown;
                         }
                     }
                 }
             }
 
-            transform.position += m_kDestination * Time.deltaTime * spellTime;
+            transform.position += m_kDestination * Time.deltaTime * speed;
         }
         else if (ProjectileType == ProjectileTypes.FollowTargetAccelerate)
         {
