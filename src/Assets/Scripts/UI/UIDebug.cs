@@ -234,9 +234,7 @@ public class UIDebug : MonoBehaviour {
         if (Instance == null) {
             return;
         }
-        string strFormat = RichTextTag.AddRichTextTags(strText, RichTextTag.Color(Color.red));
-
-        Log(strFormat);
+        Log(RichTextTag.AddRichTextTags(strText, RichTextTag.Color(Color.red)));
     }
 #endregion
 

@@ -33,9 +33,7 @@ public class UIFreeGoldButton : MonoBehaviour {
         string strHours = hours > 0 ? hours + "h " : string.Empty;
         string strMins = minutes > 0 ? minutes + "m " : string.Empty;
         string strSecs = seconds > 0 ? seconds + "''" : string.Empty;
-        string strText = strHours + string.Empty + strMins + string.Empty + strSecs;
-
-        TimerText.text = strText;
+        TimerText.text = strHours + strMins + strSecs;
 
         Refresh();
 

@@ -75,7 +75,7 @@ public class EffectsManager : MonoBehaviour
         GameObject pObj = null;
         if (!pRef.IsCached)
         {
-            pObj = (GameObject)Object.Instantiate(pRef.EffectPrefab, kPos , Quaternion.identity);
+            pObj = Object.Instantiate(pRef.EffectPrefab, kPos , Quaternion.identity);
             Destroy(pObj, pRef.Lifetime);
         }
         else
@@ -146,7 +146,7 @@ public class EffectsManager : MonoBehaviour
         // effect never created
         if (refs == null)
         {
-            GameObject cObj = (GameObject)Instantiate(pRef.EffectPrefab, kPos,Quaternion.identity);
+            GameObject cObj = Instantiate(pRef.EffectPrefab, kPos,Quaternion.identity);
             cObj.name = strEffectName;
 
             refs = new List<GameObject>();
@@ -175,7 +175,7 @@ public class EffectsManager : MonoBehaviour
         }
 
         // instantiate new one and add to cache
-        GameObject nObj = (GameObject)Instantiate(pRef.EffectPrefab, kPos , Quaternion.identity);
+        GameObject nObj = Instantiate(pRef.EffectPrefab, kPos , Quaternion.identity);
         nObj.name = strEffectName;
         refs.Add(nObj);
         return nObj;

@@ -50,8 +50,7 @@ public static class GameUtils
     {
         string strTotalName = "." + kLastChild.name;
         GetFullNameRecursive(kLastChild, ref strTotalName);
-        string strFullName = strTotalName.Remove(0, 1);
-        return strFullName;
+        return strTotalName.Remove(0, 1);
     }
 
     public static string GetFullNameRecursive(Transform kNode, ref string strTotalName)
@@ -229,9 +228,7 @@ public static class GameUtils
     {
 
         Array values = Enum.GetValues(typeof(T));
-        T randomEntry =
-            (T)values.GetValue(UnityEngine.Random.Range(0, values.Length));
-        return randomEntry;
+        return (T)values.GetValue(UnityEngine.Random.Range(0, values.Length));
     }
 
     public static void ActivateRandomChild(this Transform pTransform)
@@ -346,7 +343,6 @@ public class RichTextTag
 
     public static string AddRichTextTags(string strText, params RichTextTag[] aTags)
     {
-        string strResult = strText;
         string strStartTags = string.Empty;
         string strEndTags = string.Empty;
 
@@ -375,8 +371,7 @@ public class RichTextTag
             }
         }
 
-        string strModifiedText = strStartTags + strResult + strEndTags;
-        return strModifiedText;
+        return strStartTags + strText + strEndTags;
     }
 
     public static RichTextTag Bold()
@@ -401,7 +396,6 @@ public class RichTextTag
 
     public static string colorToHex(Color32 color)
     {
-        string hex = color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
-        return hex;
+        return color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
     }
 }
