@@ -1172,7 +1172,7 @@ public class Hero : MonoBehaviour
 		string strBools = kData.GetField(7);
 		UnityEngine.Debug.Log("strBools = " + strBools);
 		
-		bool m_bConsiderCritical = strBools[0] == '1';
+		bool bConsiderCritical = strBools[0] == '1';
 		bool isCritical = strBools[1] == '1';
 		bool isDamageAbsorbed = strBools[2] == '1';
 		bool IsTufoAbsorbed = strBools[3] == '1';
