@@ -196,7 +196,7 @@ public class MatchTests
     {
         using (Game g = Play(s => { s.MatchSeconds = 5; s.BotCastEverySeconds = 0.5f; }))
         {
-            Assert.True(g.Until(() => ShownEffects().Any(n => n.StartsWith("DamageText_")), 4), "no damage text");
+            Assert.True(g.Until(() => ShownEffects().Any(n => n.StartsWith("DamageText_") || n.StartsWith("CriticalText_")), 4), "no damage text");
             Assert.True(g.Until(() => g.Shown("Canvas/GameResultsMenu"), 8));
             Assert.Empty(ShownEffects());
         }
