@@ -34,7 +34,8 @@ public class ShopTests
         using (Game g = new Game(s => s.StartGold = 80))
         {
             g.Login();
-            g.Run("press Canvas/MainMenu/Shop", "press Canvas/ShopPanel/Potions/PotXp");
+            // a second tap before the server answers buys nothing more
+            g.Run("press Canvas/MainMenu/Shop", "press Canvas/ShopPanel/Potions/PotXp", "press Canvas/ShopPanel/Potions/PotXp");
             Assert.True(g.Until(() => g.Text("Canvas/MainMenu/GoldText") == "30"));
             Assert.Equal(1, GameManager.PlayerData.PotXp);
             g.Run("press Canvas/ShopPanel/Potions/PotXp");

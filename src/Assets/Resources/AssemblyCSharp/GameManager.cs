@@ -357,6 +357,7 @@ public class GameManager : MonoBehaviour {
     void OnClientReconnect()
     {
         UIDebug.Log("OnClientReconnect");
+        waitingForSoftPurchaseResponse = false;
         LoginMenu.ShowConnecting(); 
     }
 
@@ -2529,6 +2530,7 @@ public class GameManager : MonoBehaviour {
         if (waitingForSoftPurchaseResponse)
             return;
 
+        waitingForSoftPurchaseResponse = true;
         wasPot = strProduct.Contains("Pot");
         m_strProductRequested = strProduct;
         
