@@ -1190,7 +1190,7 @@ public class Hero : MonoBehaviour
 			GameAudioManager.Instance.PlaySound("freeze_impact", false);
 			SetFrozen(true);
 
-			if(pHeroFrom.PlayerType == PlayerTypes.Player)
+			if(pHeroFrom != null && pHeroFrom.PlayerType == PlayerTypes.Player)
 			{
 				GameManager.Instance.GooglePlayServices.AchievementCompleted("achievement_chillbrains");
 			
@@ -1203,7 +1203,7 @@ public class Hero : MonoBehaviour
 		}
 		else if(eAttackType == Skill.SkillTypes.FLASH_OF_LIGHT)
 		{
-			if(IsAlliedWith(pHeroFrom, pHeroTarget))
+			if(pHeroFrom != null && IsAlliedWith(pHeroFrom, pHeroTarget))
 			{
 				if(pHeroFrom.PlayerType == PlayerTypes.Player)
 				{
@@ -1220,7 +1220,7 @@ public class Hero : MonoBehaviour
 		}
 		else if(eAttackType == Skill.SkillTypes.BOLT_OF_LIGHT)
 		{
-			if(IsAlliedWith(pHeroFrom, pHeroTarget))
+			if(pHeroFrom != null && IsAlliedWith(pHeroFrom, pHeroTarget))
 			{
 				if(pHeroFrom.PlayerType == PlayerTypes.Player)
 				{
@@ -1240,7 +1240,7 @@ public class Hero : MonoBehaviour
 		}
 		else if (eAttackType == Skill.SkillTypes.ARCANE_BLAST)
 		{
-            if (pHeroFrom.PlayerType == PlayerTypes.Player)
+            if (pHeroFrom != null && pHeroFrom.PlayerType == PlayerTypes.Player)
             {
                 if (pHeroTarget.arcane_charges == 9)
                 {
@@ -1271,7 +1271,7 @@ public class Hero : MonoBehaviour
 		}
 		else if (eAttackType == Skill.SkillTypes.POLYMORPH)
 		{
-		    if (pHeroFrom.PlayerType == PlayerTypes.Player)
+		    if (pHeroFrom != null && pHeroFrom.PlayerType == PlayerTypes.Player)
 		    {
 				GameManager.Instance.GooglePlayServices.AchievementCompleted("achievement_cute_is_better");
 		    }
@@ -1296,9 +1296,12 @@ public class Hero : MonoBehaviour
 		{
 			GameAudioManager.Instance.PlaySoundRangeMinMax("thunder_impact_", 1, 2);
 			EffectsManager.Instance.AddEffect("ThunderboltImpact", this.transform.position);
-			GameObject pProj = EffectsManager.Instance.AddEffect("Thunderbolt", pHeroFrom.transform.position + Vector3.up*1.0f);
-			Thunderbolt pThunderbolt = pProj.GetComponent<Thunderbolt>();
-			pThunderbolt.SetTarget(transform);
+			if(pHeroFrom != null)
+			{
+				GameObject pProj = EffectsManager.Instance.AddEffect("Thunderbolt", pHeroFrom.transform.position + Vector3.up*1.0f);
+				Thunderbolt pThunderbolt = pProj.GetComponent<Thunderbolt>();
+				pThunderbolt.SetTarget(transform);
+			}
 		}
 		else if (eAttackType == Skill.SkillTypes.TELEPORT)
 		{
@@ -1312,7 +1315,7 @@ public class Hero : MonoBehaviour
 			
 			ShowHealing(absorbeddamage);
 			
-			if(pHeroFrom.PlayerType == PlayerTypes.Player)
+			if(pHeroFrom != null && pHeroFrom.PlayerType == PlayerTypes.Player)
 			{
 				GameManager.Instance.GooglePlayServices.AchievementCompleted("achievement_support_healer");
 			}
@@ -1329,7 +1332,7 @@ public class Hero : MonoBehaviour
 			GameObject pEffect = EffectsManager.Instance.AddEffect("DrainLife", transform.position + Vector3.up*0.5f);
 			pEffect.transform.parent = transform;
 
-			pHeroFrom.ShowHealing(damage);
+			if(pHeroFrom != null) pHeroFrom.ShowHealing(damage);
 		}
 		else if (eAttackType == Skill.SkillTypes.MIND_ROT)
 		{
@@ -1346,10 +1349,13 @@ public class Hero : MonoBehaviour
 		else if (eAttackType == Skill.SkillTypes.INCINERATE)
 		{
 			GameAudioManager.Instance.PlaySound("fire_cast", false);
-			GameObject pProj = EffectsManager.Instance.AddEffect("Incinerate", pHeroFrom.transform.position + Vector3.up*1.0f);
-			Incinerate pCh = pProj.GetComponent<Incinerate>();
-			
-			pCh.SetTarget(this.transform);
+			if(pHeroFrom != null)
+			{
+				GameObject pProj = EffectsManager.Instance.AddEffect("Incinerate", pHeroFrom.transform.position + Vector3.up*1.0f);
+				Incinerate pCh = pProj.GetComponent<Incinerate>();
+				
+				pCh.SetTarget(this.transform);
+			}
 		}
 		else if (eAttackType == Skill.SkillTypes.SILENCE)
 		{
@@ -1365,7 +1371,7 @@ public class Hero : MonoBehaviour
 		// Play Feedback in Hud
 		if(damage > 0)
 		{
-            if (pHeroFrom.PlayerType == PlayerTypes.Player)
+            if (pHeroFrom != null && pHeroFrom.PlayerType == PlayerTypes.Player)
             {
                  if (damage > 400)
                 {
@@ -1380,7 +1386,7 @@ public class Hero : MonoBehaviour
 		
 		if(bPreHitAlive && pHeroTarget.IsDead())
 		{
-			if (pHeroFrom.PlayerType == PlayerTypes.Player)
+			if (pHeroFrom != null && pHeroFrom.PlayerType == PlayerTypes.Player)
 			{
 				// Kills
 				pHeroFrom.kills++; 

@@ -186,4 +186,14 @@ public class MatchRuleTests : IDisposable
         g.Run("wait 0.6");
         Assert.False(EffectShown("Thunderbolt"), "the bolt hovers over its target");
     }
+
+    [Fact]
+    public void AnInstantHitFromACasterWhoLeftStillHurtsItsTarget()
+    {
+        Start(GameManager.GameplayTypes.G1V1, ONE_V_ONE);
+        int iHp = Player.Hp;
+        Hand(MsgTypes.SKILL_HIT, "100007_100007_1_10_" + (int)Skill.SkillTypes.ICE_LANCE + "_0_0_1000");
+        Assert.Equal(iHp - 10, Player.Hp);
+    }
+
 }

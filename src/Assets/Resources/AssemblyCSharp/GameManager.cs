@@ -1119,7 +1119,7 @@ public class GameManager : MonoBehaviour {
             UISkillSlot.WaitingForServer = false;
         }
 
-        if (caster != m_pClient.ID)
+        if (caster != m_pClient.ID && GetHero(caster) != null)
         {
             if (pSkill.SkillCastType != Skill.SkillCastTypes.Cast && pSkill.SkillCastType != Skill.SkillCastTypes.CastNoEndCast
                 && pSkill.SkillCastType != Skill.SkillCastTypes.InstantRequireEndCast)
