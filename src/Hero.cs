@@ -290,7 +290,7 @@ public class Hero : MonoBehaviour
 	
 	public GameObject BlazingSpeedFx;
 
-	private int numFrozenEnemiesAtOnceForAchi;
+	private static int numFrozenEnemiesAtOnceForAchi;
 	private int kills;
 	private int deaths;
 	private bool casting_end;

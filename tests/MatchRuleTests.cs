@@ -196,4 +196,13 @@ public class MatchRuleTests : IDisposable
         Assert.Equal(iHp - 10, Player.Hp);
     }
 
+    [Fact]
+    public void FreezingTwoEnemiesAtOnceEarnsItsAchievement()
+    {
+        Social.ReportedProgress.Clear();
+        Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|A$100001$0$-1$1$0|B$100002$0$-1$9$0|");
+        foreach (string strEnemy in new[] { "100001", "100002" })
+            Hand(MsgTypes.SKILL_HIT, "1_1_" + strEnemy + "_0_" + (int)Skill.SkillTypes.FREEZE + "_0_0_0000");
+        Assert.True(Social.ReportedProgress.ContainsKey("achievement_its_cold_outside"));
+    }
 }
