@@ -18,7 +18,7 @@ namespace WowExample
                     case "--debug": UIDebug.DEBUG_ENABLED = true; break;
                     case "--bot": GameManager.ENABLE_BOT_SESSION = true; break;
                     case "--unlock-all": GameManager.UNLOCK_ALL = true; break;
-                    case "--prefs": PlayerPrefs.Folder = args[++i]; break;
+                    case "--prefs" when i + 1 < args.Length: PlayerPrefs.Folder = args[++i]; break;
                     default:
                         System.Console.WriteLine("usage: Example [--debug] [--bot] [--unlock-all] [--prefs DIR]");
                         return 1;

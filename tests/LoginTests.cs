@@ -5,6 +5,7 @@ public class LoginTests
     [Fact]
     public void FirstLoginWithAClassShowsThePlayerOnTheMainMenu()
     {
+        Assert.Equal(1, WowExample.Program.Main(new[] { "--prefs" }));
         using (Game g = new Game())
         {
             Assert.True(g.Shown("Canvas/LoginMenu"));
