@@ -33,6 +33,8 @@ public class AudioManager : MonoBehaviour
 
     private List<AudioSource> m_kFadingSoundsList;
 
+    private Dictionary<AudioSource, float> m_kFadeTimes;
+
     private List<AudioSource> m_k3DSoundsList;
 
     private bool m_bFadeMusic;
@@ -98,6 +100,7 @@ public class AudioManager : MonoBehaviour
 
         m_aAmbients = new Stack<AudioSource>();
         m_kFadingSoundsList = new List<AudioSource>();
+        m_kFadeTimes = new Dictionary<AudioSource, float>();
 
         m_aSources = new AudioSource[AUDIO_SOURCES];
 
@@ -145,7 +148,8 @@ public class AudioManager : MonoBehaviour
         for (int a = 0; a < this.SceneAudioClips.Count; a++)
         {
             var clip = this.SceneAudioClips[a];
-            m_kSoundsHash.Remove(clip.name);
+            if (clip != null)
+                m_kSoundsHash.Remove(clip.name);
         }
 
         this.SceneAudioClips.Clear();
@@ -334,7 +338,10 @@ public class AudioManager : MonoBehaviour
     {
         AudioSource source = PlaySoundInternal(strSoundName, 1f, false, false, 0f);
         if (source != null)
+        {
             m_kFadingSoundsList.Add(source);
+            m_kFadeTimes[source] = fFadeTime;
+        }
     }
 
     public virtual void PlaySoundDelayed(string strSoundName, float fDelay)
@@ -490,17 +497,17 @@ public class AudioManager : MonoBehaviour
         }
         else
         {
-            StartCoroutine(PlaySoundTask(strSoundName, fVolume, bLooping, bPlayOnAwake, fDelay));
+            StartCoroutine(PlaySoundTask(strSoundName, fVolume, bLooping, bPlayOnAwake, fDelay, fPan, fPitch));
         }
 
         return pSource;
     }
 
-    private System.Collections.IEnumerator PlaySoundTask(string strSoundName, float fVolume, bool bLooping, bool bPlayOnAwake, float fDelay)
+    private System.Collections.IEnumerator PlaySoundTask(string strSoundName, float fVolume, bool bLooping, bool bPlayOnAwake, float fDelay, float fPan, float fPitch)
     {
         yield return new WaitForSeconds(fDelay);
 
-        PlaySound(strSoundName, fVolume, bLooping, bPlayOnAwake);
+        PlaySoundInternal(strSoundName, fVolume, bLooping, bPlayOnAwake, 0f, fPan, false, fPitch);
     }
 
     public void StopAllSources()
@@ -518,7 +525,7 @@ public class AudioManager : MonoBehaviour
     {
         for (int a = 0; a < m_k3DSoundsList.Count; a++)
         {
-            if (m_k3DSoundsList[a] == null) { m_k3DSoundsList.RemoveAt(a); }
+            if (m_k3DSoundsList[a] == null) { m_k3DSoundsList.RemoveAt(a); a--; }
             else { m_k3DSoundsList[a].mute = true; }
         }
     }
@@ -527,7 +534,7 @@ public class AudioManager : MonoBehaviour
     {
         for (int a = 0; a < m_k3DSoundsList.Count; a++)
         {
-            if (m_k3DSoundsList[a] == null) { m_k3DSoundsList.RemoveAt(a); }
+            if (m_k3DSoundsList[a] == null) { m_k3DSoundsList.RemoveAt(a); a--; }
             else { m_k3DSoundsList[a].mute = false; }
         }
     }
@@ -715,7 +722,7 @@ public class AudioManager : MonoBehaviour
                     {
                         AudioSource source = m_kFadingSoundsList[a];
 
-                        source.volume -= 0.005f;
+                        source.volume -= Time.deltaTime / m_kFadeTimes[source];
 
                         if (source.volume <= 0)
                         {
@@ -723,6 +730,7 @@ public class AudioManager : MonoBehaviour
                             m_kFadingSoundsList.RemoveAt(a);
 
                             rCount--;
+                            a--;
                         }
                     }
                 }
