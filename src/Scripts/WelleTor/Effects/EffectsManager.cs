@@ -136,6 +136,7 @@ public class EffectsManager : MonoBehaviour
                 Destroy(obj);
             }
         }
+        m_kAllObjects.Clear();
     }
 
     private GameObject GetFromCache(string strEffectName, Effect pRef, Vector3 kPos)
@@ -164,6 +165,7 @@ public class EffectsManager : MonoBehaviour
             {
                 Debug.LogWarning("removing dead object in cache");
                 refs.Remove(obj);
+                a--;
             }
             else
             {
