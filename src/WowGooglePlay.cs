@@ -58,8 +58,12 @@ public class WowGooglePlay : MonoBehaviour
         if (pAchievement.lastReportedDate != DateTime.MinValue)
             return;
 
-        pAchievement.lastReportedDate = DateTime.Now;
-        Social.ReportProgress(pAchievement.id, pAchievement.percentCompleted, bSuccess => Debug.Log("achievement reported " + pAchievement.id + " " + bSuccess));
+        Social.ReportProgress(pAchievement.id, pAchievement.percentCompleted, bSuccess =>
+        {
+            if (bSuccess)
+                pAchievement.lastReportedDate = DateTime.Now;
+            Debug.Log("achievement reported " + pAchievement.id + " " + bSuccess);
+        });
     }
 
     public void ShowAchievements()
