@@ -462,8 +462,8 @@ public class Hero : MonoBehaviour
 		m_pCurrentClassModel.transform.localPosition = Vector3.zero;
 		m_pCurrentClassModel.transform.localRotation = Quaternion.Euler(Vector3.zero);
 
-        if (null != CastParticlesR)    GameObject.Destroy(CastParticlesR);
-        if (null != CastParticlesL)    GameObject.Destroy(CastParticlesL);
+        if (null != CastParticlesR)    GameObject.Destroy(CastParticlesR.gameObject);
+        if (null != CastParticlesL)    GameObject.Destroy(CastParticlesL.gameObject);
         if (!string.IsNullOrEmpty(pClassData.RightParticlesJointName))
         {
             Transform boneTran = GameUtils.FindChildRecursive(m_pCurrentClassModel.transform, pClassData.RightParticlesJointName);

@@ -52,7 +52,7 @@ public class UIRadarEntity : MonoBehaviour
 			toEnemy.Normalize();
 			float ang = Vector3.Dot(fwd, toEnemy);
 
-			ang = Mathf.Acos(ang);
+			ang = Mathf.Acos(Mathf.Clamp(ang, -1f, 1f));
 			ang = ang*Mathf.Rad2Deg;
 
 

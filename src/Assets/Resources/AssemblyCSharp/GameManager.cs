@@ -2226,7 +2226,7 @@ public class GameManager : MonoBehaviour {
                 fearPosTimer = Time.time;
                 fearPosNext = UnityEngine.Random.Range(0.6f, 1.5f);
                 Vector3 fearPos = ThePlayer.transform.position;
-                fearPos += new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), fearPos.y, UnityEngine.Random.Range(-5.0f, 5.0f));
+                fearPos += new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), 0, UnityEngine.Random.Range(-5.0f, 5.0f));
                 ThePlayer.Move(fearPos, -1);
             }
             return;

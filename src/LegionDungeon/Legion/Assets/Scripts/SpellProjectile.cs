@@ -153,7 +153,7 @@ public class SpellProjectile : MonoBehaviour
         else if (ProjectileType == ProjectileTypes.StraightPath)
         {
             float fCheckSpeed = SpellSpeed;
-            float dist = Vector3.Distance(transform.position, m_kDestination);
+            float dist = Vector3.Distance(transform.position, m_pTarget.transform.position);
 
             float speed = SpellSpeed;
 

@@ -32,7 +32,7 @@ public class FadeTextMesh : MonoBehaviour
         {
             return;
         }
-        alpha -= 0.02f / duration;
+        alpha -= Time.deltaTime / duration;
 
         meshRend.material.color = new Color(TextColor.r, TextColor.g, TextColor.b, alpha);
     }

@@ -307,7 +307,7 @@ public static class GameUtils
         foreach (PropertyInfo kInfo in aPropInfos)
         {
             string strPropName = kInfo.Name;
-            string strPropValue = kInfo.GetValue(kObject, null).ToString();
+            string strPropValue = string.Empty + kInfo.GetValue(kObject, null);
             Debug.Log(strPropName + " = " + strPropValue);
         }
         Debug.Log("======================");
@@ -318,6 +318,8 @@ public static class GameUtils
         PropertyInfo[] aPropInfos = typeof(T).GetProperties();
         foreach (PropertyInfo kInfo in aPropInfos)
         {
+            if (!kInfo.CanWrite)
+                continue;
             string strPropName = kInfo.Name;
             object kToPropValue = kInfo.GetValue(kFrom, null);
             kInfo.SetValue(kObject, kToPropValue, null);
