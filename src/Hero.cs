@@ -2146,13 +2146,13 @@ public class Hero : MonoBehaviour
 				GameAudioManager.Instance.PlaySound("frost_nova_end", false);
 			}
 			
-			FrozenBlock.SetActive(false);
-			
-			if(PlayerType == PlayerTypes.Enemy)
+			if(PlayerType == PlayerTypes.Enemy && FrozenBlock.activeSelf)
 			{
 				numFrozenEnemiesAtOnceForAchi--;
 				if(numFrozenEnemiesAtOnceForAchi < 0) numFrozenEnemiesAtOnceForAchi = 0;
 			}
+			
+			FrozenBlock.SetActive(false);
 		}
 	}
 	

@@ -201,8 +201,10 @@ public class MatchRuleTests : IDisposable
     {
         Social.ReportedProgress.Clear();
         Start(GameManager.GameplayTypes.Brawl, "P$1$1$-1$0$0|A$100001$0$-1$1$0|B$100002$0$-1$9$0|");
-        foreach (string strEnemy in new[] { "100001", "100002" })
-            Hand(MsgTypes.SKILL_HIT, "1_1_" + strEnemy + "_0_" + (int)Skill.SkillTypes.FREEZE + "_0_0_0000");
+        Hand(MsgTypes.SKILL_HIT, "1_1_100001_0_" + (int)Skill.SkillTypes.FREEZE + "_0_0_0000");
+        // the server's status of the other, not yet frozen, enemy comes between the two freezes
+        Hand(MsgTypes.STATUS_UPDATE, "100002_00000000_00000_110_110_10_3_0_0");
+        Hand(MsgTypes.SKILL_HIT, "1_1_100002_0_" + (int)Skill.SkillTypes.FREEZE + "_0_0_0000");
         Assert.True(Social.ReportedProgress.ContainsKey("achievement_its_cold_outside"));
     }
 }
